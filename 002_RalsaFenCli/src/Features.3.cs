@@ -1,0 +1,96 @@
+using System;
+using RalsaFen.Client.Common;
+
+namespace RalsaFen.Cli
+{ 
+    public partial class Features : BaseCmd, ICmd
+    {
+        
+        string container = null;
+        void Clone(dynamic c, string newtag)
+        {
+            string str = "Cloning [{0}:{1}]:";
+            dynamic tag = c.tag;
+            Console.WriteLine(string.Format(str, tag, c.version));
+
+            if (string.IsNullOrEmpty(newtag))
+            {
+                Console.WriteLine("New tag:");
+                newtag = Console.ReadLine();
+            }
+            newtag = newtag.ToLower();
+            string str2 = "{0} saved as {1}";
+            // Built before c.tag is overwritten, so the message names the source tag.
+            string str3 = string.Format(str2, c.tag, newtag);
+
+            c.tag = newtag;
+            // Clearing _id means Add stores a new record instead of overwriting the source record.
+            c._id = null;
+
+            str2 = "Title:[{0}]";
+            str = str2;
+            Console.WriteLine(string.Format(str, c.title));
+            string input = Console.ReadLine();
+
+
+            // Empty input keeps the current value shown in brackets.
+            if (!string.IsNullOrEmpty(input))
+            {
+                c.title = input;
+            }
+
+            
+
+            str2 = "Container:[{0}]";
+            str = str2;
+            Console.WriteLine(string.Format(str, c.container));
+            input = Console.ReadLine();
+            if (!string.IsNullOrEmpty(input))
+            {
+                c.container = input;
+            }
+            
+            str2 = "Search tags:[{0}]";
+            str = str2;
+            Console.WriteLine(string.Format(str, c.searchtags));
+            input = Console.ReadLine();
+            if (!string.IsNullOrEmpty(input))
+            {
+                c.searchtags = input;
+            }
+
+
+            str2 = "Short Summary:[{0}]";
+            str = str2;
+            Console.WriteLine(string.Format(str, c.resume));
+            input = Console.ReadLine();
+            if (!string.IsNullOrEmpty(input))
+            {
+                c.resume = input;
+            }
+
+            // The lookup and the save both use the class field container, not the container just
+            // typed into the record.
+            var res = hxSvc.Search(
+                new SearchRequest(container, new { c.tag }, false, 10000, null));
+
+            BasicResponse r = null;
+
+            if (res.Success)
+            {
+                // When the tag already exists, the first match's _id is taken so Update replaces
+                // that record.
+                c._id = ((dynamic[])res.Results)[0]._id;
+                r = this.hxSvc.Update(new UpdateRequest(container, c));
+            }
+            else
+                r = this.hxSvc.Add(new InsertRequest(container, c));
+
+            // On failure nothing is printed.
+            if (r.Success)
+                Console.WriteLine(str3);
+
+
+        }
+    }
+}

@@ -1,0 +1,31 @@
+using System;
+using System.IO;
+using RalsaFen.Client.Common;
+using Microsoft.Extensions.Configuration;
+
+namespace RalsaFen.Cli
+{
+    public class Help : BaseCmd, ICmd
+    {
+        public Help(IHo hxsvc, IConfiguration config, IFactory fac): base(hxsvc, config, fac) { }
+        internal override BasicResponse _get(dynamic request)
+        {
+            throw new NotImplementedException();
+        }
+
+        internal override void _run(dynamic request)
+        {
+            // Help.txt is resolved against the current working directory, not the executable's
+            // folder; ReadLines streams lazily and throws if the file is absent.
+            foreach (var line in File.ReadLines(Path.Combine(Directory.GetCurrentDirectory(), "Help.txt")))
+            {
+                Console.WriteLine(line.ToString());
+            }
+        }
+
+        internal override SearchResult _search(dynamic request)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

@@ -1,0 +1,47 @@
+using RalsaFen.Client;
+using RalsaFen.Client.Models;
+using System;
+
+namespace RalsaFen.Cli
+{
+	public partial class Shis : BaseCmd , ICmd 
+	{
+		private string container;
+	
+		/// <summary>
+		/// Prompts the operator to republish the package c under a new tag, keeping each shown
+		/// value when the reply is empty. Price is always replaced, even by an empty reply.
+		/// </summary>
+		private void Feature( dynamic c, string newtag)
+		{
+			Console.WriteLine(string.Format("Deploying [{0}:{1}]:", c.tag, c.version));
+			if (string.IsNullOrEmpty(newtag)) {
+				Console.WriteLine("New tag:");
+				newtag = Console.ReadLine();
+			}
+			// Throws if Console.ReadLine returned null at end of input.
+			newtag = newtag.ToLower();
+			c.tag = newtag;
+			// Clears the old identifier so the record is saved as a new entry.
+			c._id = null;
+			Console.WriteLine(string.Format("Title:[{0}]", c.title));
+			var temp = Console.ReadLine();
+			if(!string.IsNullOrEmpty(temp))
+				c.title = temp;
+			Console.WriteLine(string.Format("Container:[{0}]", c.container));
+			temp = Console.ReadLine ();
+			if (!string.IsNullOrEmpty (temp))
+				c.container = temp;
+			Console.WriteLine(string.Format("Short Summary:[{0}]", c.resume));
+			temp = Console.ReadLine();
+			if(!string.IsNullOrEmpty(temp))
+				c.resume = temp;
+			Console.WriteLine(string.Format("Category:[{0}]", c.category));
+			temp = Console.ReadLine();
+			if(!string.IsNullOrEmpty(temp))
+				c.category = temp;
+			Console.WriteLine("Price:");
+			c.price = Console.ReadLine();
+		}
+	}
+}
