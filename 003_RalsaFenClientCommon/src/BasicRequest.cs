@@ -17,7 +17,7 @@ namespace RalsaFen.Client.Common
         public string secretkey { get; set; }
         public string storageType { get; set; }
 
-        public object document { get; set; }
+        public dynamic document { get; set; }
 
         #region IDisposable Support
 

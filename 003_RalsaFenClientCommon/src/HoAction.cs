@@ -1,8 +1,5 @@
-using RalsaFen.Client.Common.Views;
 using System.Diagnostics.CodeAnalysis;
 using System.Net.Http;
-using TelneVex.Base.Connectivity.RabbitMq.Responses;
-using TelneVex.Base.Requests;
 
 namespace RalsaFen.Client.Common
 {

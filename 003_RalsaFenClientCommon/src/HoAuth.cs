@@ -36,7 +36,7 @@ namespace RalsaFen.Client.Common
         // The dynamic argument makes this call bind at runtime, and the result is converted to
         // AuthResponse only then.
         AuthResponse response = 
-          svc.BasicCall("Wi", "Login", request);
+          svc.AuthCall("Wi", "Login", request);
 
         return response;
 

@@ -7,10 +7,10 @@ namespace RalsaFen.Client.Common {
         /// Select search results.
         /// </summary>
         public BasicResponse Exec(string cmd) {
-            return svc.BasicCall("Ho", "AdvProc", new SearchRequest { document = new c<string>(cmd) }, true);
+            return svc.BasicCall("Ho", "AdvProc", new SearchRequest { document = new value<string>(cmd) }, true);
         }
         public SearchResult Select(string cmd) {
-            return svc.SearchCall("Ho", "AdvProc", new SearchRequest { document = new c<string>(cmd) }, true);
+            return svc.SearchCall("Ho", "AdvProc", new SearchRequest { document = new value<string>(cmd) }, true);
         }
     }
 }

@@ -9,7 +9,7 @@ namespace RalsaFen.Client.Common {
         /// All overloads hit the same Ho Search call; this one sends only the container name.
         /// </summary>
         public SearchResult Run(string container) {
-            return svc.SearchCall("Ho", "Search", new SearchRequest(container), true);
+            return svc.SearchCall("Ho", "Search", new SearchRequest(container: container, document: null), true);
         }
         public SearchResult Run(string container, dynamic parameters) {
             return svc.SearchCall("Ho", "Search", new SearchRequest(container: container, document: parameters), true);

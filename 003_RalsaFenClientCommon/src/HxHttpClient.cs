@@ -4,6 +4,7 @@ using System.Net.Http.Formatting;
 using System.Threading.Tasks;
 using RabbitMQ.Client.Events;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace RalsaFen.Client.Common
 {
@@ -69,6 +70,8 @@ namespace RalsaFen.Client.Common
         {
             try
             {
+                // Anonymous requests have read-only members, so the defaults go into a JSON copy.
+                if (checkStorage || checkSecret) request = JObject.FromObject(request);
                 if (checkStorage && request.storageType == null) request.storageType = _storageType;
                 if (checkSecret && request.secretkey == null) request.secretkey = _config.HoxDbApiSecret;
                 // The storage type and secret are added only when the request leaves them null, so

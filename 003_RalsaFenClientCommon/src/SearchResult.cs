@@ -16,7 +16,7 @@ namespace RalsaFen.Client.Common
         public bool Success;
         public string Error;
         public string Message;
-        public object[] Results;
+        public dynamic[] Results;
 
         #region IDisposable Support
 

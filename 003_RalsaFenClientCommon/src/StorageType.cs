@@ -8,6 +8,12 @@ namespace RalsaFen.Client.Common
         ///<summary>A SQL database on mysql</summary>
         Mysql,
         ///<summary>A no-SQL database on MongoDB</summary>
-        MongoDB
+        MongoDB,
+        ///<summary>The local store of this machine's back-end</summary>
+        local,
+        ///<summary>The HoxDb api itself</summary>
+        HoxDbApi,
+        ///<summary>A document database on RavenDB</summary>
+        RavenDb
 	}
 }

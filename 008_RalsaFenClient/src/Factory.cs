@@ -14,7 +14,7 @@ namespace RalsaFen.Client
         public Factory()
         {
             config = Common.HConfig.CheckConfig();
-            Client = new MQClient(Common.StorageType.HoxDbApi, config);
+            Client = new HxMQClient(Common.StorageType.HoxDbApi, config);
         }
         public Factory(string secret)
         {
@@ -24,7 +24,7 @@ namespace RalsaFen.Client
             {
                 config.HoxDbApiSecret = secret;
             }
-            Client = new MQClient(Common.StorageType.HoxDbApi, config);
+            Client = new HxMQClient(Common.StorageType.HoxDbApi, config);
         }
 
         public Common.IHoServerConnector Get(Common.StorageType storage, string url = "")

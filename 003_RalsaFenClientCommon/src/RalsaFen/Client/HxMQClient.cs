@@ -7,6 +7,7 @@ using RabbitMQ.Client.Events;
 namespace RalsaFen.Client
 {
     using Newtonsoft.Json;
+    using Newtonsoft.Json.Linq;
     using RalsaFen.Client.Common;
 
     /// <summary>
@@ -145,11 +146,13 @@ namespace RalsaFen.Client
         {
             try
             {
-                // Only fills storageType when the request has none, so a caller-set value is kept.
-                // The request must be dynamic with a storageType member, or this throws and ends
-                // in the failure branch.
+                // Only fills storageType and secretkey when the request has none, so a caller-set
+                // value is kept. Anonymous requests have read-only members, so a JSON copy takes them.
+                if (checkStorage || checkSecret) request = JObject.FromObject(request);
                 if (checkStorage && request.storageType == null)
                     request.storageType = _storageType;
+                if (checkSecret && request.secretkey == null)
+                    request.secretkey = _config.HoxDbApiSecret;
 
                 // The routing key passed to svc is exchange and queue joined with no separator, so
                 // "ex" + "q1" gives "exq1". The reply is serialized and read back to convert it
@@ -164,12 +167,6 @@ namespace RalsaFen.Client
                 // JsonConvert.ToString quotes and escapes the message so the built JSON stays
                 // valid.
                 return JsonConvert.DeserializeObject<T>("{ \"Success\" : false, \"Error\":" + JsonConvert.ToString(x.Message) + " }");
-            }
-            finally
-            {
-                // Runs on every path, including success and failure, so svc is disposed after each
-                // call and later calls on the same instance use that disposed connection object.
-                svc.Dispose();
             }
 
             // Reached only when svc returns null; the caller gets a T with Success false and no
