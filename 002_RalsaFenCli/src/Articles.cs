@@ -21,6 +21,16 @@ namespace RalsaFen.Cli
         {
         }
 
+        internal override BasicResponse _get(dynamic request)
+        {
+            throw new NotSupportedException();
+        }
+
+        internal override SearchResult _search(dynamic request)
+        {
+            throw new NotSupportedException();
+        }
+
         internal override void _run(dynamic request)
         {
            // Builds the search body as a dynamic JSON object so filter fields are added only when

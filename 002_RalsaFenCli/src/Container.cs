@@ -13,6 +13,16 @@ namespace RalsaFen.Cli
             public Container(IHo hxsvc, IConfiguration config, IFactory fac) : base(hxsvc, config, fac) 
             {}
 
+            internal override BasicResponse _get(dynamic request)
+            {
+                throw new NotSupportedException();
+            }
+
+            internal override SearchResult _search(dynamic request)
+            {
+                throw new NotSupportedException();
+            }
+
             /// <summary>
             /// Finds documents in request.container, then applies request.command to each result.
             /// Unknown commands do nothing.
@@ -82,11 +92,11 @@ namespace RalsaFen.Cli
                                     case "set":
                                         foreach (dynamic res in result.Results)
                                         {
-                                            // Each found document needs a local file named after
-                                            // its id. A missing or unparsable file ends the run at
+                                            // Each found document needs the local file that get
+                                            // wrote for this id. A missing or unparsable file ends the run at
                                             // the outer catch, and updates already sent for
                                             // earlier documents stay sent.
-                                            object newdoc = JsonConvert.DeserializeObject(File.ReadAllText(Path.Combine(BasePath, String.Format("{0}.json", res.id))));
+                                            object newdoc = JsonConvert.DeserializeObject(File.ReadAllText(Path.Combine(BasePath, String.Format("{0}.json", request.id))));
                                             Console.WriteLine(JsonHelper.FormatJson(hxSvc.Update(new UpdateRequest(request.container.ToString(), newdoc))));
                                         }
                                         break;

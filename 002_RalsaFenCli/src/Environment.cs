@@ -22,7 +22,7 @@ namespace RalsaFen.Cli
                 case "mysql":
                 case "sql":
                     Console.WriteLine("Switched to sql mode.");
-                    hxSvc = new Ho(_fac, StorageType.MySql);
+                    hxSvc = MegaFactory.ho = new Ho(_fac, StorageType.Mysql);
                     return new BasicResponse() { Result = "2" };
 
                 case "sandbox":
@@ -30,13 +30,13 @@ namespace RalsaFen.Cli
                     Console.WriteLine("Environment switched to sandbox.");
                     // Sandbox and production build the same storage type; only the message and
                     // code differ.
-                    hxSvc = new Ho(_fac, StorageType.RavenDb);
+                    hxSvc = MegaFactory.ho = new Ho(_fac, StorageType.RavenDb);
                     return new BasicResponse() { Result = "1" };
 
                 case "production":
                 case "prd":
                     Console.WriteLine("Environment switched to production.");
-                    hxSvc = new Ho(_fac, StorageType.RavenDb);
+                    hxSvc = MegaFactory.ho = new Ho(_fac, StorageType.RavenDb);
                     return new BasicResponse() { Result = "0" };
 
                 // Leaves hxSvc unchanged, but returns "0", the same code as production.

@@ -6,7 +6,6 @@ namespace RalsaFen.Cli
     public partial class Features : BaseCmd, ICmd
     {
         
-        string container = null;
         void Clone(dynamic c, string newtag)
         {
             string str = "Cloning [{0}:{1}]:";

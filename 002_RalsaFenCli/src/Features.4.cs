@@ -8,8 +8,6 @@ namespace RalsaFen.Cli
 {
     public partial class Features : BaseCmd, ICmd
     {
-        private string container;
-        private string featcontainer;
 
         void New(dynamic c,string newtag)
         {

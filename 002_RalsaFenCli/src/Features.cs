@@ -21,5 +21,15 @@ namespace RalsaFen.Cli
         public Features(IHo hxsvc, IConfiguration config, IFactory fac) : base(hxsvc, config, fac)
         {
         }
+
+        internal override BasicResponse _get(dynamic request)
+        {
+            throw new NotSupportedException();
+        }
+
+        internal override SearchResult _search(dynamic request)
+        {
+            throw new NotSupportedException();
+        }
     }
 }

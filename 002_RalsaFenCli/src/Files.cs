@@ -139,9 +139,8 @@ namespace RalsaFen.Cli
 
 						var fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
 						Console.WriteLine($"File lenght {fileStream.Length}");
-						// With no backslash in the path LastIndexOf gives -1 and the whole path
-						// becomes the file name.
-						int fileLenght = filePath.LastIndexOf("\\");
+						// The name follows the last directory separator of this machine.
+						int fileLenght = filePath.LastIndexOf(Path.DirectorySeparatorChar);
 						string fileName = filePath.Substring(fileLenght + 1);
 						fileStream.Position = 0;
 
@@ -180,8 +179,8 @@ namespace RalsaFen.Cli
             if (string.IsNullOrEmpty(destinationPath))
                 destinationPath = Console.ReadLine();
 
-            if (!sourcePath.EndsWith("\\")) sourcePath += "\\";
-            if (!destinationPath.EndsWith("\\")) destinationPath += "\\";
+            if (!sourcePath.EndsWith(Path.DirectorySeparatorChar)) sourcePath += Path.DirectorySeparatorChar;
+            if (!destinationPath.EndsWith(Path.DirectorySeparatorChar)) destinationPath += Path.DirectorySeparatorChar;
 
             BackupNewFiles(sourcePath, sourcePath, destinationPath, ref count, ref countCopy);
 
@@ -207,7 +206,7 @@ namespace RalsaFen.Cli
 			try
 			{
 				// Destination paths come from replacing the source prefix in the string, which is
-				// why both roots get a trailing backslash first.
+				// why both roots get a trailing separator first.
 				var dired = new DirectoryInfo(dir.Replace(sourcePath, destPath));
 				if (!dired.Exists)
 					dired.Create();

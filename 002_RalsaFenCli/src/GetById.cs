@@ -18,7 +18,7 @@ namespace RalsaFen.Cli
             // time; filter is sent as the document identifier.
             Console.WriteLine(
                 JsonHelper.FormatJson(hxSvc.GetById(new SearchRequest(
-                    container: request.container,
+                    container: request.container.ToString(),
                     document: request.filter))));
         }
 

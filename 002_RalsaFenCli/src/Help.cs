@@ -15,9 +15,9 @@ namespace RalsaFen.Cli
 
         internal override void _run(dynamic request)
         {
-            // Help.txt is resolved against the current working directory, not the executable's
-            // folder; ReadLines streams lazily and throws if the file is absent.
-            foreach (var line in File.ReadLines(Path.Combine(Directory.GetCurrentDirectory(), "Help.txt")))
+            // Help.txt ships beside the executable, so it is found wherever the CLI is started;
+            // ReadLines streams lazily and throws if the file is absent.
+            foreach (var line in File.ReadLines(Path.Combine(AppContext.BaseDirectory, "Help.txt")))
             {
                 Console.WriteLine(line.ToString());
             }

@@ -24,7 +24,7 @@ namespace RalsaFen.Cli
         {
             // Element 1 of request is the name searched for; search runs with default
             // SearchOptions and prints formatted JSON.
-            Console.WriteLine(JsonHelper.FormatJson(hxSvc.Search(new SearchRequest(request[1], new SearchOptions()))));
+            Console.WriteLine(JsonHelper.FormatJson(hxSvc.Search(new SearchRequest(request[1].ToString(), new SearchOptions()))));
         }
 
         internal override SearchResult _search(object request)

@@ -5,6 +5,7 @@ using RalsaFen.Client.Common;
 using Microsoft.Extensions.Configuration;
 using System.IO;
 using Newtonsoft.Json.Serialization;
+using RalsaFen.DB.Utils;
 
 namespace RalsaFen.Cli
 {
@@ -14,6 +15,16 @@ namespace RalsaFen.Cli
         public Login(IHo hxsvc, IConfiguration config, IFactory fac) : base(hxsvc, config, fac)
         {
             
+        }
+
+        internal override void _run(dynamic request)
+        {
+            throw new NotSupportedException();
+        }
+
+        internal override SearchResult _search(dynamic request)
+        {
+            throw new NotSupportedException();
         }
 
         /// <summary>

@@ -18,9 +18,9 @@ namespace RalsaFen.Cli
         }
         override internal void _run(dynamic request)
         {
-            // Sends the raw command text, not a SearchRequest, so the request must have a command
+            // Sends the raw command text through Ho's SQL call, so the request must have a command
             // member and a null command throws.
-            var result = hxSvc.Search(request.command.ToString());
+            var result = ((Ho)hxSvc).Select(request.command.ToString());
             Console.WriteLine(JsonHelper.FormatJson(result));
             result =null;
         }

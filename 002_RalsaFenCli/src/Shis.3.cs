@@ -6,13 +6,11 @@ namespace RalsaFen.Cli
 {
     public partial class Shis : BaseCmd, ICmd
     {
-        private static WebRequest webReq;
-        private string container;
         internal void UpdateShiCache(string tag)
         {
             try
             {
-                webReq = WebRequest.Create($"https://www.ralsafen.com/pages/update/{_config["HoxAlias"]}/{tag}");
+                webReq = WebRequest.Create($"{_config["WebAppUrl"]}/Pages/update/{_config["HoxAlias"]}/{tag}");
                 webReq.GetResponse();
             }
             catch

@@ -1,12 +1,10 @@
 using RalsaFen.Client;
-using RalsaFen.Client.Models;
 using System;
 
 namespace RalsaFen.Cli
 {
 	public partial class Shis : BaseCmd , ICmd 
 	{
-		private string container;
 	
 		/// <summary>
 		/// Prompts the operator to republish the package c under a new tag, keeping each shown

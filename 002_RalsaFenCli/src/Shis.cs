@@ -24,5 +24,13 @@ namespace RalsaFen.Cli {
       IFactory fac
     ) : base(hxsvc, config, fac) {
     }
+
+    internal override BasicResponse _get(dynamic request) {
+      throw new System.NotSupportedException();
+    }
+
+    internal override SearchResult _search(dynamic request) {
+      throw new System.NotSupportedException();
+    }
   }
 }

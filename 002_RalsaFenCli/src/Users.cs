@@ -56,7 +56,7 @@ namespace RalsaFen.Cli
                     break;
                 case "new":
                     // Both login and password must be non-empty before the service is called.
-                    if (string.IsNullOrEmpty(request.user.ToString()) || string.IsNullOrEmpty(request.pwd.ToString()))
+                    if (string.IsNullOrEmpty(request.user?.ToString()) || string.IsNullOrEmpty(request.pwd?.ToString()))
                     {
                         Console.WriteLine("Invalid request. A user must have at least a username and password!");
                         break;

@@ -19,6 +19,16 @@ namespace RalsaFen.Cli
         {
         }
 
+        internal override BasicResponse _get(dynamic request)
+        {
+            throw new NotSupportedException();
+        }
+
+        internal override SearchResult _search(dynamic request)
+        {
+            throw new NotSupportedException();
+        }
+
         internal override void _run(dynamic request)
         {
             dynamic d = JsonConvert.DeserializeObject("{}");
