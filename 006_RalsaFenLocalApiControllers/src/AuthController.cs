@@ -11,7 +11,6 @@ using System.Security.Claims;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Authentication.Cookies;
 using RalsaFen.Client.Common;
-using RalsaFen.Local.Api.Config;
 using System.Web.Http.Cors;
 using RalsaFen.Local.Api.Extensions;
 using Newtonsoft.Json.Linq;
@@ -42,8 +41,8 @@ namespace RalsaFen.Local.Api.Controllers
             {
                 return Json(new BasicResponse() { Success = false, Error = "Invalid request." });
             }
-            // Blocks on the call's result and returns it to the caller unchanged.
-            return Json(svc.BasicCall("Wi", "Login", request, false, false).Result);
+            // Returns the login reply to the caller unchanged.
+            return Json(svc.BasicCall("Wi", "Login", request, false, false));
         }
 
         [HttpPost]
@@ -73,7 +72,7 @@ namespace RalsaFen.Local.Api.Controllers
         [Route("ActivationLink/{id}")]
         public IActionResult ActivationLink (string id)
         {
-            using (SearchResult customer = svc.Search(new SearchRequest("hoxcustomers", config["GarvevikDbApiSecret"], new { code = id })))
+            using (SearchResult customer = svc.Search(new SearchRequest("hoxcustomers", config["HoxDbApiSecret"], new { code = id })))
             {
                 if (customer.Success)
                 {
@@ -101,7 +100,7 @@ namespace RalsaFen.Local.Api.Controllers
         [SetAliasAsync()]
         public IActionResult Activate(string id)
         {
-            using (SearchResult customer = svc.Search(new SearchRequest("hoxcustomers", config["GarvevikDbApiSecret"], new { code = id })))
+            using (SearchResult customer = svc.Search(new SearchRequest("hoxcustomers", config["HoxDbApiSecret"], new { code = id })))
             {
                 if (customer.Success)
                 {

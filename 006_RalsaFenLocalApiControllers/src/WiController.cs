@@ -79,7 +79,7 @@ namespace RalsaFen.Local.Api.Controllers
         [HttpPut, HttpPost]
         [Route("Wi/NewUser")]
         [EnableCors(origins: "*", headers: "*", methods: "*")]
-        public async Task<AuthResponse> NewUser([FromBody] dynamic request)
+        public async Task<BasicResponse> NewUser([FromBody] dynamic request)
         {
             return svc.BasicCall("Wi", "NewUser", request);
         }
