@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Text.Json;
 using System.Threading;
 
@@ -7,7 +8,7 @@ namespace RalsaFen.Server.MqttBroker
 {
     /// <summary>
     /// Starts the broker with the user, password and port given as arguments, else those of
-    /// mqttbroker.settings.json, and runs until stopped (Ctrl+C or a stop signal).
+    /// mqttbroker.settings.json, and runs until stopped (Ctrl+C or SIGTERM).
     /// </summary>
     public static class Program
     {
@@ -26,9 +27,9 @@ namespace RalsaFen.Server.MqttBroker
             }
             Console.WriteLine($"MQTT broker on port {port}. Press Ctrl+C to stop.");
             var stop = new ManualResetEventSlim();
-            Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => stop.Set();
-            stop.Wait();
+            using (PosixSignalRegistration.Create(PosixSignal.SIGINT, c => { c.Cancel = true; stop.Set(); }))
+            using (PosixSignalRegistration.Create(PosixSignal.SIGTERM, c => { c.Cancel = true; stop.Set(); }))
+                stop.Wait();
             service.Stop();
             Console.WriteLine("MQTT broker stopped.");
         }
