@@ -166,7 +166,7 @@ namespace RalsaFen.Cli
                 nrequest.pwd = pwd;
 
             var b = hxSvc.Run<dynamic>("Wi","Auth", nrequest, false, false);
-            if(b.Success)
+            if((bool)b.Success)
             {
                 _config["HoxDbApiSecret"] = b.secret;
                 _config["HoxAlias"] = b.alias;

@@ -66,7 +66,7 @@ namespace RalsaFen.Cli
                                 Console.WriteLine("Customer {0} status: {1}", item.email, item.enabled);
                                 // Only enabled customers get the field write; disabled ones are
                                 // just listed with their status.
-                                if (item.enabled)
+                                if ((bool)item.enabled)
                                 {
                                     try
                                     {

@@ -278,8 +278,7 @@ namespace HoxDb
 
         private static JObject Found(JObject[] rows)
         {
-            if (rows.Length == 0) return Fail("No records found.");
-            var reply = Ok(null, rows.Length.ToString());
+            var reply = rows.Length == 0 ? Fail("No records found.") : Ok(null, rows.Length.ToString());
             reply["Results"] = new JArray(rows);
             return reply;
         }

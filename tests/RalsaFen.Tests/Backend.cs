@@ -1,21 +1,33 @@
 using System;
+using System.IO;
+using System.Net.Http;
+using System.Threading;
 using Microsoft.AspNetCore.Builder;
 using Xunit;
 
 namespace RalsaFen.Tests
 {
     /// <summary>
-    /// The HoxDb stand-in, started in this process at the address of ralsafen.settings.json, for
-    /// the tests of the "backend" collection, which run one at a time.
+    /// The HoxDb stand-in and the web app, started in this process at the addresses of the
+    /// settings, for the tests of the "backend" collection, which run one at a time.
     /// </summary>
     public class Backend : IDisposable
     {
+        public const string Web = "http://127.0.0.1:5080";
         public readonly WebApplication App;
 
         public Backend()
         {
             App = HoxDb.Program.Build(new string[0]);
             App.StartAsync().GetAwaiter().GetResult();
+            new Thread(() => RalsaFen.Local.Api.Program.Main(new[] { "--applicationName", "RalsaFen.Local.Api" })) { IsBackground = true }.Start();
+            using (var http = new HttpClient())
+                for (var i = 0; i < 100; i++)
+                {
+                    try { http.GetAsync(Web + "/Home/Terms").GetAwaiter().GetResult(); break; }
+                    catch (HttpRequestException) { Thread.Sleep(100); }
+                }
+            File.SetUnixFileMode("edit.sh", UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
         }
 
         public void Dispose() => App.StopAsync().GetAwaiter().GetResult();

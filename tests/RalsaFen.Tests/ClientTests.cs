@@ -92,7 +92,7 @@ namespace RalsaFen.Tests
             var search = new HoSearch(fac);
             Assert.Equal(2, search.Run("contacts").Results.Length);
             Assert.Single(search.Run("contacts", new { name = "Eve" }).Results);
-            Assert.Single(search.Run(new SearchRequest("contacts", new { name = "Bob" })).Results);
+            Assert.Single(search.Run(new SearchRequest("contacts", new { email = "eve@example.org" })).Results);
 
             var sql = new HoMySql(fac);
             Assert.True(sql.Exec("CREATE TABLE IF NOT EXISTS sqlitems (v INT)").Success);
