@@ -528,7 +528,7 @@ namespace RalsaFen.Local.Api.Controllers
             request.country = "IE";
             request.approved = false;
             request.area = "wi";
-            var ret = svc.Add(new InsertRequest("hoxshi", GetSecretKey(), request));
+            var ret = svc.Add(new InsertRequest("hoxshi", request, GetSecretKey()));
             if (ret.Success)
             {
                 ret.Message = "The new interface has been created.";

@@ -52,7 +52,11 @@ namespace HoxDb
             });
 
             if (!string.IsNullOrEmpty(cfg["RabbitHost"]))
-                app.Lifetime.ApplicationStarted.Register(() => ServeAmqp(calls, cfg));
+            {
+                IConnection amqp = null;
+                app.Lifetime.ApplicationStarted.Register(() => amqp = ServeAmqp(calls, cfg));
+                app.Lifetime.ApplicationStopping.Register(() => amqp?.Abort());
+            }
             return app;
         }
 
@@ -60,7 +64,7 @@ namespace HoxDb
         /// One queue per call (routing key controller+endpoint on the default exchange); each
         /// reply goes to the call's ReplyTo with its CorrelationId.
         /// </summary>
-        private static void ServeAmqp(Calls calls, IConfiguration cfg)
+        private static IConnection ServeAmqp(Calls calls, IConfiguration cfg)
         {
             try
             {
@@ -88,10 +92,12 @@ namespace HoxDb
                     ch.BasicConsume(key, false, consumer);
                 }
                 Console.WriteLine($"HoxDb stand-in serving AMQP on {cfg["RabbitHost"]}.");
+                return conn;
             }
             catch (Exception e)
             {
                 Console.WriteLine($"HoxDb stand-in: no AMQP ({e.Message}).");
+                return null;
             }
         }
     }

@@ -126,7 +126,7 @@ namespace RalsaFen.Tests
             Cli("shis {\"command\":\"clone\",\"filter\":[\"orders\"],\"newtag\":\"Sales\"}", "Sales list\n\n\n\n");
             Assert.Equal("Sales list", (string)Find(Demo, "hoxshi", new { tag = "sales" })["title"]);
             Assert.Contains("successfully deployed", Cli("shis {\"command\":\"publish\",\"filter\":[\"sales\"],\"newtag\":\"salesapp\"}", "\n\n\nShop\n5\n"));
-            Assert.Equal(false, (bool)Find(Master, "hoxfeatures", new { tag = "salesapp" })["approved"]);
+            Assert.False((bool)Find(Master, "hoxfeatures", new { tag = "salesapp" })["approved"]);
             Assert.Contains("has been deleted", Cli("shis {\"command\":\"delete\",\"filter\":[\"sales\"]}"));
         }
 
