@@ -1,8 +1,6 @@
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Mvc.Filters;
-using Microsoft.Extensions.Configuration;
-using Microsoft.Extensions.DependencyInjection;
-using RalsaFen.Client.Common;
+using RalsaFen.Local.Api.Controllers;
 
 namespace RalsaFen.Local.Api.Extensions
 {
@@ -15,12 +13,9 @@ namespace RalsaFen.Local.Api.Extensions
         public override Task OnActionExecutionAsync(ActionExecutingContext context, ActionExecutionDelegate next)
         {
             var alias = SetAliasAsync.Alias(context.HttpContext);
-            if (!string.IsNullOrEmpty(alias))
+            if (!string.IsNullOrEmpty(alias) && context.Controller is _baseController controller)
             {
-                var services = context.HttpContext.RequestServices;
-                var config = services.GetRequiredService<IConfiguration>();
-                using (var customer = services.GetRequiredService<IHo>().Search(
-                    new SearchRequest("hoxcustomers", config["HoxDbApiSecret"], new { id = alias }, null)))
+                using (var customer = controller.GetCustomerAccountDetailsFromAlias(alias))
                 {
                     if (customer.Success)
                     {
