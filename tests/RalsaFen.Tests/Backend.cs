@@ -3,6 +3,8 @@ using System.IO;
 using System.Net.Http;
 using System.Threading;
 using Microsoft.AspNetCore.Builder;
+using Newtonsoft.Json.Linq;
+using RalsaFen.Client.Common;
 using Xunit;
 
 namespace RalsaFen.Tests
@@ -31,6 +33,13 @@ namespace RalsaFen.Tests
         }
 
         public void Dispose() => App.StopAsync().GetAwaiter().GetResult();
+
+        /// <summary>The first record of the stand-in that matches, or null.</summary>
+        internal static JObject Find(string secret, string container, object filter)
+        {
+            var r = new Ho(new Client.Factory("http", secret)).Search(new SearchRequest(container, filter));
+            return r.Success ? (JObject)r.Results[0] : null;
+        }
     }
 
     [CollectionDefinition("backend")]

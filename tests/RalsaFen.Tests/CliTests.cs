@@ -29,12 +29,6 @@ namespace RalsaFen.Tests
             return output.ToString();
         }
 
-        private static JObject Find(string secret, string container, object filter)
-        {
-            var r = new Ho(new Client.Factory("http", secret)).Search(new SearchRequest(container, filter));
-            return r.Success ? (JObject)r.Results[0] : null;
-        }
-
         [Fact]
         public void LoginAndTheSimpleCommands()
         {
@@ -80,7 +74,7 @@ namespace RalsaFen.Tests
             Assert.Contains("\"Success\": true", Cli("add {\"container\":\"clinotes\",\"filter\":{\"text\":\"a\"}}"));
             Cli("add {\"container\":\"clinotes\",\"filter\":{\"text\":\"b\"}}");
             Assert.Contains("\"Message\": \"2\"", Cli("count {\"container\":\"clinotes\",\"filter\":{}}"));
-            var id = (string)Find(Demo, "clinotes", new { text = "a" })["_id"];
+            var id = (string)Backend.Find(Demo, "clinotes", new { text = "a" })["_id"];
             Assert.Contains("\"text\": \"a\"", Cli("getbyid {\"container\":\"clinotes\",\"filter\":{\"_id\":\"" + id + "\"}}"));
             Assert.Contains("\"text\": \"b\"", Cli("search {\"container\":\"clinotes\",\"filter\":{\"text\":\"b\"}}"));
             Assert.Contains("\"text\": \"b\"", Cli("list clinotes"));
@@ -96,9 +90,9 @@ namespace RalsaFen.Tests
             Cli("container {\"command\":\"get\",\"container\":\"contacts\",\"id\":\"contact-bob\"}");
             File.WriteAllText("contact-bob.json", File.ReadAllText("contact-bob.json").Replace("Bob", "Robert"));
             Cli("container {\"command\":\"set\",\"container\":\"contacts\",\"id\":\"contact-bob\"}");
-            Assert.NotNull(Find(Demo, "contacts", new { name = "Robert" }));
+            Assert.NotNull(Backend.Find(Demo, "contacts", new { name = "Robert" }));
             Cli("container {\"command\":\"update\",\"container\":\"contacts\",\"id\":\"filtered\",\"filter\":\"{\\\"name\\\":\\\"Robert\\\"}\",\"field\":\"vip\",\"value\":true}");
-            Assert.Equal(JTokenType.Boolean, Find(Demo, "contacts", new { name = "Robert" })["vip"].Type);
+            Assert.Equal(JTokenType.Boolean, Backend.Find(Demo, "contacts", new { name = "Robert" })["vip"].Type);
             Assert.Contains("Oops!", Cli("container {\"command\":\"get\",\"container\":\"contacts\"}"));
 
             Assert.Contains("New profile created with success!", Cli("profiles {\"command\":\"new\",\"name\":\"support\",\"description\":\"Help desk\"}"));
@@ -118,15 +112,15 @@ namespace RalsaFen.Tests
             File.WriteAllText("welcome.html", "<h1>Pushed</h1>");
             Assert.Contains("App welcome successfully pushed.", Cli("shis {\"command\":\"push\",\"filter\":[\"welcome\"]}"));
             Assert.Contains("Pushed", File.ReadAllText("demo-welcome.hx"));
-            Assert.Equal(1.1, (double)Find(Demo, "hoxshi", new { tag = "welcome" })["version"], 3);
+            Assert.Equal(1.1, (double)Backend.Find(Demo, "hoxshi", new { tag = "welcome" })["version"], 3);
             Assert.Contains("successfully pushed", Cli("shis {\"command\":\"edit\",\"filter\":[\"welcome\"]}"));
-            Assert.Equal("yes", (string)Find(Demo, "hoxshi", new { tag = "welcome" })["edited"]);
+            Assert.Equal("yes", (string)Backend.Find(Demo, "hoxshi", new { tag = "welcome" })["edited"]);
             Assert.Contains("welcome reverted to version 0.9", Cli("shis {\"command\":\"revert\",\"filter\":[\"welcome\",\"-v\",\"0.9\"]}"));
             Assert.Contains("<h1>Hello</h1>", File.ReadAllText("demo-welcome.hx"));
             Cli("shis {\"command\":\"clone\",\"filter\":[\"orders\"],\"newtag\":\"Sales\"}", "Sales list\n\n\n\n");
-            Assert.Equal("Sales list", (string)Find(Demo, "hoxshi", new { tag = "sales" })["title"]);
+            Assert.Equal("Sales list", (string)Backend.Find(Demo, "hoxshi", new { tag = "sales" })["title"]);
             Assert.Contains("successfully deployed", Cli("shis {\"command\":\"publish\",\"filter\":[\"sales\"],\"newtag\":\"salesapp\"}", "\n\n\nShop\n5\n"));
-            Assert.False((bool)Find(Master, "hoxfeatures", new { tag = "salesapp" })["approved"]);
+            Assert.False((bool)Backend.Find(Master, "hoxfeatures", new { tag = "salesapp" })["approved"]);
             Assert.Contains("has been deleted", Cli("shis {\"command\":\"delete\",\"filter\":[\"sales\"]}"));
         }
 
@@ -141,9 +135,9 @@ namespace RalsaFen.Tests
             Assert.Contains("1.1", Cli("features {\"command\":\"log\",\"filter\":[\"contactform\"]}"));
             Assert.Contains("successfully pushed", Cli("features {\"command\":\"edit\",\"filter\":[\"contactform\"]}"));
             Cli("features {\"command\":\"clone\",\"filter\":[\"contactform\"],\"newtag\":\"mycontact\"}", "\n\n\n\n");
-            Assert.NotNull(Find(Master, "hoxshi", new { tag = "mycontact" }));
+            Assert.NotNull(Backend.Find(Master, "hoxshi", new { tag = "mycontact" }));
             Cli("features {\"command\":\"new\",\"filter\":[\"contactform\"],\"newtag\":\"contact2\"}", "\n\n\n\n9\n");
-            Assert.Equal("9", (string)Find(Master, "hoxfeatures", new { tag = "contact2" })["price"]);
+            Assert.Equal("9", (string)Backend.Find(Master, "hoxfeatures", new { tag = "contact2" })["price"]);
             Cli("features {\"command\":\"revert\",\"filter\":[\"contactform\"]}");
 
             Cli("loginweb \"" + Demo + "\"");
@@ -159,14 +153,14 @@ namespace RalsaFen.Tests
             Cli("loginweb \"" + Master + "\"");
             Assert.Contains("demo@ralsafen.example", Cli("customers {\"command\":\"show\",\"id\":\"all\"}"));
             Cli("customers {\"command\":\"update\",\"id\":\"all\",\"container\":\"contacts\",\"filter\":{\"name\":\"Eve\"},\"field\":\"checked\",\"value\":\"yes\"}");
-            Assert.Equal("yes", (string)Find(Demo, "contacts", new { name = "Eve" })["checked"]);
+            Assert.Equal("yes", (string)Backend.Find(Demo, "contacts", new { name = "Eve" })["checked"]);
             Assert.Contains("Customer demo successfully pushed.", Cli("customers {\"command\":\"edit\",\"id\":\"cust-demo\"}"));
             Assert.Contains("It isn't possible to delete more than 1 customer", Cli("customers {\"command\":\"delete\",\"id\":\"all\"}"));
-            var live = Find(Master, "hoxcustomers", new { tag = "demo" });
+            var live = Backend.Find(Master, "hoxcustomers", new { tag = "demo" });
             live["edited"] = "later";
             new Ho(new Client.Factory("http", Master)).Update(new UpdateRequest("hoxcustomers", live));
             Assert.Contains("demo reverted", Cli("customers {\"command\":\"revert\",\"id\":\"all\",\"filter\":{\"tag\":\"demo\"}}"));
-            Assert.Equal("yes", (string)Find(Master, "hoxcustomers", new { tag = "demo" })["edited"]);
+            Assert.Equal("yes", (string)Backend.Find(Master, "hoxcustomers", new { tag = "demo" })["edited"]);
         }
 
         [Fact]

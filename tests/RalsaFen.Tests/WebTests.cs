@@ -34,22 +34,16 @@ namespace RalsaFen.Tests
         private async Task<string> Page(string url, string alias = null) =>
             await (await Send(HttpMethod.Get, url, null, alias)).Content.ReadAsStringAsync();
 
-        private static JObject Find(string secret, string container, object filter)
-        {
-            var r = new Ho(new Client.Factory("http", secret)).Search(new SearchRequest(container, filter));
-            return r.Success ? (JObject)r.Results[0] : null;
-        }
-
         [Fact]
         public async Task AuthRoutes()
         {
             Assert.Equal("Invalid login attempt.", (string)(await Json(HttpMethod.Post, "/Auth/Login", new { user = "ana" }))["Error"]);
             Assert.True((bool)(await Json(HttpMethod.Post, "/Auth/Login", new { user = "ana", pwd = "ana-pwd" }))["Success"]);
             Assert.True((bool)(await Json(HttpMethod.Post, "/Auth/New", new { email = "web@ralsafen.example", pwd = "w", alias = "webco" }, "demo"))["Success"]);
-            var code = (string)Find("master-secret-0001", "hoxcustomers", new { alias = "webco" })["code"];
+            var code = (string)Backend.Find("master-secret-0001", "hoxcustomers", new { alias = "webco" })["code"];
             Assert.Contains(code, await Page("/Auth/Activation/" + code));
             await Page("/Auth/ActivationLink/" + code);
-            Assert.NotNull(Find("master-secret-0001", "hoxoutbox", new { to = "web@ralsafen.example" }));
+            Assert.NotNull(Backend.Find("master-secret-0001", "hoxoutbox", new { to = "web@ralsafen.example" }));
             var activated = await Send(HttpMethod.Get, "/Auth/Activate/" + code);
             Assert.Equal("https://webco.portal.example/Index/Home", activated.Headers.Location.ToString());
             Assert.Contains("Account already activated", await Page("/Auth/Activate/" + code));
@@ -73,7 +67,7 @@ namespace RalsaFen.Tests
             Assert.NotEmpty((JArray)await Json(HttpMethod.Post, "/App/list/contacts", new { }));
             var added = await Json(HttpMethod.Put, "/App/insert/orders", new { name = "Appy", pwd = "secret" });
             Assert.Equal("Register inserted with success.", (string)added["Message"]);
-            var row = Find("demo-secret-0002", "contacts", new { name = "Appy" });
+            var row = Backend.Find("demo-secret-0002", "contacts", new { name = "Appy" });
             Assert.EndsWith("==", (string)row["pwd"]);
             row["name"] = "Appy2";
             Assert.True((bool)(await Json(HttpMethod.Put, "/App/update/orders", row))["Success"]);
@@ -99,7 +93,7 @@ namespace RalsaFen.Tests
             Assert.Equal("contacts", (string)open["form"]["container"]);
             Assert.True((bool)(await Json(HttpMethod.Post, "/oWi/list/contacts", new { name = "Eve" }, "demo"))["Success"]);
             Assert.Equal("Register inserted with success.", (string)(await Json(HttpMethod.Put, "/oWi/insert/orders", new { name = "Owi" }, "demo"))["Message"]);
-            var row = Find("demo-secret-0002", "contacts", new { name = "Owi" });
+            var row = Backend.Find("demo-secret-0002", "contacts", new { name = "Owi" });
             row["name"] = "Owi2";
             Assert.Equal("Register updated with success.", (string)(await Json(HttpMethod.Put, "/oWi/update/orders", row, "demo"))["Message"]);
             Assert.True((bool)(await Json(HttpMethod.Delete, "/oWi/delete/orders/" + row["_id"], null, "demo"))["Success"]);
@@ -156,10 +150,10 @@ namespace RalsaFen.Tests
             Assert.True((bool)(await Json(HttpMethod.Post, "/Wi/NewProfile", new { secretkey = demo, document = new { name = "ops" } }))["Success"]);
             Assert.True((bool)(await Json(HttpMethod.Post, "/Wi/ListProfiles", new { secretkey = demo, document = new { name = "ops" } }))["Success"]);
             Assert.True((bool)(await Json(HttpMethod.Post, "/Wi/NewAccount", new { email = "acc@ralsafen.example", pwd = "a", alias = "accco" }))["Success"]);
-            var code = (string)Find("master-secret-0001", "hoxcustomers", new { alias = "accco" })["code"];
+            var code = (string)Backend.Find("master-secret-0001", "hoxcustomers", new { alias = "accco" })["code"];
             Assert.True((bool)(await Json(HttpMethod.Post, "/Wi/ActivateAccount", new { code }))["Success"]);
             var pk = (string)(await Json(HttpMethod.Post, "/Wi/NewPublicKey", new { secretkey = "newco-secret-0003" }))["Result"];
-            Assert.Equal(pk, (string)Find("master-secret-0001", "hoxcustomers", new { alias = "newco" })["pk"]);
+            Assert.Equal(pk, (string)Backend.Find("master-secret-0001", "hoxcustomers", new { alias = "newco" })["pk"]);
             Assert.True((bool)(await Json(HttpMethod.Post, "/Wi/UpdatePublicKey", new { secretkey = "newco-secret-0003" }))["Success"]);
             Assert.True((bool)(await Json(HttpMethod.Put, "/Wi/pk-demo/newcontact", new { name = "Dyn" }))["Success"]);
             Assert.True((bool)(await Json(HttpMethod.Get, "/Wi/pk-demo/contacts"))["Success"]);
@@ -180,7 +174,7 @@ namespace RalsaFen.Tests
             Assert.True((bool)(await Json(HttpMethod.Get, "/wi/cat/pages"))["Success"]);
             Assert.NotEmpty((JArray)await Json(HttpMethod.Post, "/wi/list/contacts", new { }));
             Assert.True((bool)(await Json(HttpMethod.Put, "/wi/insert/orders", new { name = "Wio", pwd = "p" }))["Success"]);
-            var row = Find(demo, "contacts", new { name = "Wio" });
+            var row = Backend.Find(demo, "contacts", new { name = "Wio" });
             Assert.True((bool)(await Json(HttpMethod.Put, "/wi/update/orders", row))["Success"]);
             Assert.True((bool)(await Json(HttpMethod.Delete, "/wi/delete/orders/" + row["_id"]))["Success"]);
             Assert.Equal(HttpStatusCode.Forbidden, (await Send(HttpMethod.Post, "/wi/add", new { title = "X" })).StatusCode);
@@ -188,7 +182,7 @@ namespace RalsaFen.Tests
 
             await Json(HttpMethod.Post, "/Wi/demo/Auth", new { user = "demo@ralsafen.example", pwd = "demo-pwd" });
             Assert.Equal("The new interface has been created.", (string)(await Json(HttpMethod.Post, "/wi/add", new { title = "My Shop" }))["Message"]);
-            Assert.NotNull(Find(demo, "hoxshi", new { tag = "myshop", approved = false }));
+            Assert.NotNull(Backend.Find(demo, "hoxshi", new { tag = "myshop", approved = false }));
 
             await Json(HttpMethod.Post, "/App/orders/Auth", new { user = "ana", pwd = "ana-pwd" }, "demo");
             Assert.True((bool)(await Json(HttpMethod.Get, "/Wi/Ep/contacts"))["Success"]);
