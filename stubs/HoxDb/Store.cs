@@ -99,13 +99,16 @@ namespace HoxDb
 
         /// <summary>
         /// Every field of the filter must equal the record's field as text; {} matches all. A
-        /// filter that arrives as a JSON string is parsed first.
+        /// member named "field" is a search term that one of the record's values must contain,
+        /// case-insensitively. A filter that arrives as a JSON string is parsed first.
         /// </summary>
         public static bool Matches(JObject record, JToken filter)
         {
             filter = AsDoc(filter);
             if (!(filter is JObject f)) return true;
-            return f.Properties().All(p => Text(record[p.Name]) == Text(p.Value));
+            return f.Properties().All(p => p.Name == "field"
+                ? record.Properties().Any(r => Text(r.Value)?.Contains(Text(p.Value) ?? "", StringComparison.OrdinalIgnoreCase) == true)
+                : Text(record[p.Name]) == Text(p.Value));
         }
 
         public static JToken AsDoc(JToken doc)

@@ -170,6 +170,7 @@ namespace RalsaFen.Tests
             Assert.Equal("contacts", (string)(await Json(HttpMethod.Get, "/wi/getform/orders"))["Result"]["container"]);
             Assert.Equal("welcome", (string)(await Json(HttpMethod.Get, "/wi/featured"))["Results"][0]["tag"]);
             Assert.False((bool)(await Json(HttpMethod.Get, "/wi/search/nothing"))["Success"]);
+            Assert.Equal("welcome", (string)(await Json(HttpMethod.Get, "/wi/search/WELCOME"))["Results"][0]["tag"]);
             Assert.True((bool)(await Json(HttpMethod.Get, "/wi/bytag/orders"))["Success"]);
             Assert.True((bool)(await Json(HttpMethod.Get, "/wi/cat/pages"))["Success"]);
             Assert.NotEmpty((JArray)await Json(HttpMethod.Post, "/wi/list/contacts", new { }));
