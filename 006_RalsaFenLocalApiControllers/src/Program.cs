@@ -17,7 +17,7 @@ namespace RalsaFen.Local.Api
     {
         public static void Main(string[] args)
         {
-            var builder = WebApplication.CreateBuilder(args);
+            var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, WebRootPath = Path.Combine(AppContext.BaseDirectory, "wwwroot") });
             builder.Configuration.AddJsonFile(Path.Combine(AppContext.BaseDirectory, "appsettings.json"), optional: true);
             builder.Configuration.AddCommandLine(args);
             // The controllers read the token's claims by their short names (role, name, ...).
@@ -28,6 +28,7 @@ namespace RalsaFen.Local.Api
             builder.Services.AddTransient<IHo>(sp => new Ho(sp.GetRequiredService<IFactory>()));
 
             var app = builder.Build();
+            app.UseStaticFiles();
             app.UseRouting();
             app.UseAuthentication();
             app.UseAuthorization();

@@ -167,6 +167,7 @@ namespace RalsaFen.Tests
             Assert.True((bool)(await Json(HttpMethod.Post, "/Wi/demo/Auth", new { user = "ana", pwd = "ana-pwd" }))["Success"]);
             Assert.Contains("Welcome Ana", await Page("/Wi/Index"));
             Assert.Contains("<table></table>", await Page("/wi/form/orders"));
+            Assert.Equal("text/javascript", (await Send(HttpMethod.Get, "/app/ShiController.js")).Content.Headers.ContentType.MediaType);
             Assert.Equal("contacts", (string)(await Json(HttpMethod.Get, "/wi/getform/orders"))["Result"]["container"]);
             Assert.Equal("welcome", (string)(await Json(HttpMethod.Get, "/wi/featured"))["Results"][0]["tag"]);
             Assert.False((bool)(await Json(HttpMethod.Get, "/wi/search/nothing"))["Success"]);
