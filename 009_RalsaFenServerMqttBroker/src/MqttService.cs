@@ -45,9 +45,8 @@ namespace RalsaFen.Server.MqttBroker
 								c.ReturnCode = MqttConnectReturnCode.ConnectionAccepted;
 						}
 						);
-				// StartAsync is not awaited, so the constructor returns before the broker is
-				// listening, and a failure inside the start task is not caught here.
-				mqttServer.StartAsync(optionsBuilder.Build());
+				// Waits for the start, so that a failure (a port in use) is caught here.
+				mqttServer.StartAsync(optionsBuilder.Build()).GetAwaiter().GetResult();
 			}
 			catch
             {
@@ -56,8 +55,7 @@ namespace RalsaFen.Server.MqttBroker
 		}
 		public bool Status()
         {
-			// True only means construction did not throw; it does not confirm the broker is
-			// running.
+			// True once the broker has started listening.
 			return mqttServer != null;
         }
 		public void Stop()

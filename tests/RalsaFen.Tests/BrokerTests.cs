@@ -30,6 +30,8 @@ namespace RalsaFen.Tests
             Assert.Equal(MqttClientConnectResultCode.ClientIdentifierNotValid, await Connect(18830, "short", "broker-user", "broker-pwd"));
             Assert.Equal(MqttClientConnectResultCode.BadUserNameOrPassword, await Connect(18830, "ralsafen-client", "intruder", "broker-pwd"));
             Assert.Equal(MqttClientConnectResultCode.BadUserNameOrPassword, await Connect(18830, "ralsafen-client", "broker-user", "guess"));
+            // A second broker on the port in use does not start.
+            Assert.False(new MqttService("broker-user", "broker-pwd", 18830).Status());
             service.Stop();
             await Task.Delay(500);
             await Assert.ThrowsAnyAsync<System.Exception>(() => Connect(18830, "ralsafen-client", "broker-user", "broker-pwd"));
