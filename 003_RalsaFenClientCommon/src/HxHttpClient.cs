@@ -11,10 +11,9 @@ namespace RalsaFen.Client.Common
     public class HxHttpClient : IHoServerConnector, IDisposable
     {
         /// <summary>
-        /// Static, so every instance shares one HttpClient and constructing or resetting any
-        /// instance replaces it for all.
+        /// Each instance has its own HttpClient, which Dispose releases.
         /// </summary>
-        internal static HttpClient Service;
+        internal HttpClient Service;
         internal HConfig _config;
         internal string _storageType;
 
@@ -77,8 +76,8 @@ namespace RalsaFen.Client.Common
                 // The storage type and secret are added only when the request leaves them null, so
                 // a caller-supplied value always wins; the request is sent wrapped as the document
                 // of a BasicRequest to base URL + "/Ho/Cmd/" + controller + "/" + endpoint.
-                var content = Service.PutAsJsonAsync(new Uri(_config.DefaultHoxDbSvcUrl + "/Ho/Cmd/" + controller + "/" + endpoint), new BasicRequest { document = request }).GetAwaiter().GetResult().Content;
-                return await content.ReadAsAsync<T>();
+                using (var response = Service.PutAsJsonAsync(new Uri(_config.DefaultHoxDbSvcUrl + "/Ho/Cmd/" + controller + "/" + endpoint), new BasicRequest { document = request }).GetAwaiter().GetResult())
+                    return await response.Content.ReadAsAsync<T>().ConfigureAwait(false);
             }
             catch (Exception ex)
             {
@@ -123,7 +122,7 @@ namespace RalsaFen.Client.Common
             {
                 if (disposing)
                 {
-                    // Only drops the shared client reference, which also affects other instances.
+                    Service.Dispose();
                     Service = null;
                 }
                 disposedValue = true;

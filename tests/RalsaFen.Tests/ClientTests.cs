@@ -39,6 +39,10 @@ namespace RalsaFen.Tests
             Assert.Equal("2", ho.Exec("INSERT INTO hoitems VALUES (1,'a'),(2,'b')").Result);
             var rows = ho.Select("SELECT name FROM hoitems ORDER BY id");
             Assert.Equal(new[] { "a", "b" }, new[] { (string)rows.Results[0].name, (string)rows.Results[1].name });
+
+            // Disposing one factory leaves the others working.
+            Http().Dispose();
+            Assert.True(ho.Count(new SearchRequest("httpitems", null)).Success);
         }
 
         [Fact]

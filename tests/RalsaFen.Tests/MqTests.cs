@@ -1,4 +1,6 @@
 extern alias mq;
+using System;
+using System.IO;
 using System.Text;
 using System.Threading;
 using RabbitMQ.Client;
@@ -26,7 +28,14 @@ namespace RalsaFen.Tests
         }
 
         [Fact]
-        public void FactoryMqttServesCallAfterCall() => CrudInARow(new Factory("mqtt"));
+        public void FactoryMqttServesCallAfterCall()
+        {
+            CrudInARow(new Factory("mqtt"));
+            // A refused connection answers Success false and leaves nothing to dispose.
+            var refused = new HxMQClient(StorageType.local, HConfig.CheckConfig(), "nobody", "none", "/");
+            Assert.False(refused.BasicCall("Ho", "Count", new { container = "mqitems" }).Success);
+            refused.Dispose();
+        }
 
         [Fact]
         public void FactoryOf008ServesCallAfterCall() => CrudInARow(new mq::RalsaFen.Client.Factory());
@@ -40,12 +49,27 @@ namespace RalsaFen.Tests
             var client = new Factory("mqtt").Client;
             string got = null;
             var done = new ManualResetEventSlim();
+            var first = client.svc.ch;
             client.ReadQueueToEvent("ralsafen.test.queue", "/", (s, e) => { got = Encoding.UTF8.GetString(e.Body); done.Set(); });
             using (var conn = Rabbit().CreateConnection())
             using (var ch = conn.CreateModel())
+            {
                 ch.BasicPublish("", "ralsafen.test.queue", null, Encoding.UTF8.GetBytes("to the queue"));
+                ch.QueueDeclare("ralsafen.test.transient", false, false, false, null);
+            }
             Assert.True(done.Wait(10000));
             Assert.Equal("to the queue", got);
+            // Disposing closes the channel that the client was made with.
+            client.svc.Dispose();
+            Assert.True(first.IsClosed);
+
+            // A queue that exists with other flags can't be read, and that is said.
+            var output = new StringWriter();
+            var oldOut = Console.Out;
+            Console.SetOut(output);
+            try { new Factory("mqtt").Client.ReadQueueToEvent("ralsafen.test.transient", "/", (s, e) => { }); }
+            finally { Console.SetOut(oldOut); }
+            Assert.Contains("PRECONDITION_FAILED", output.ToString());
         }
 
         [Fact]
@@ -54,12 +78,15 @@ namespace RalsaFen.Tests
             var client = new Factory("mqtt").Client;
             string got = null;
             var done = new ManualResetEventSlim();
+            var first = client.svc.ch;
             client.ReadToEvent("ralsafen.test.exchange", "ralsafen.test.bound", "/", (s, e) => { got = Encoding.UTF8.GetString(e.Body); done.Set(); }, "fanout", true);
             using (var conn = Rabbit().CreateConnection())
             using (var ch = conn.CreateModel())
                 ch.BasicPublish("ralsafen.test.exchange", "", null, Encoding.UTF8.GetBytes("to the exchange"));
             Assert.True(done.Wait(10000));
             Assert.Equal("to the exchange", got);
+            client.svc.Dispose();
+            Assert.True(first.IsClosed);
         }
     }
 }

@@ -23,11 +23,10 @@ namespace RalsaFen.Client
         internal HConfig _config;
         internal string _storageType;
         /// <summary>
-        /// Static, so every instance shares one factory and connection; constructing a second
-        /// client replaces them for all instances.
+        /// Each instance has its own factory and connection, which Dispose releases.
         /// </summary>
-        internal static ConnectionFactory factory;
-        internal static IConnection connection;
+        internal ConnectionFactory factory;
+        internal IConnection connection;
         public IMQConn svc { get; set; }
 
         [Obsolete]
@@ -44,7 +43,7 @@ namespace RalsaFen.Client
             };
 
             // A failed connection is only written to the console, leaving svc null; later calls
-            // then fail inside their own try blocks or throw from Dispose.
+            // then answer Success false, and Dispose has nothing to release.
             try
             {
                 connection = factory.CreateConnection();
@@ -191,10 +190,9 @@ namespace RalsaFen.Client
 
         public void Dispose()
         {
-            // Disposes the shared static connection, which affects every other instance using it.
-            connection.Dispose();
+            connection?.Dispose();
             factory = null;
-            svc.Dispose();
+            svc?.Dispose();
         }
     }
 }

@@ -99,35 +99,38 @@ namespace RalsaFen.Client
         }
 
         /// <summary>
-        /// Replaces ch with a new channel without closing the old one, so Dispose closes only the
-        /// newest. The vhost argument is not used.
+        /// Consumes on this instance's channel, opening a new one only when it was closed, so
+        /// Dispose closes it. The vhost argument is not used.
         /// </summary>
         public void ReadQueue(string queue, string vhost, EventHandler<BasicDeliverEventArgs> handler,
             bool autoAck = false)
         {
             try
             {
-                ch = connection.CreateModel();
+                if (ch.IsClosed) ch = connection.CreateModel();
                 // The queue is declared durable and non-exclusive; redeclaring it with other flags
-                // fails, and that failure is swallowed silently.
+                // fails, and that failure is written to the console.
                 ch.QueueDeclare(queue, true, false, false, null);
                 var consumer = new EventingBasicConsumer(ch);
                 consumer.Received += handler;
                 ch.BasicConsume(queue, autoAck, consumer);
             }
-            catch (Exception) { }
+            catch (Exception e)
+            {
+                Console.WriteLine("Error reading the queue. {0}", e.Message);
+            }
         }
 
         /// <summary>
         /// Binds the queue to a durable exchange of the given type and consumes it one message at a
-        /// time. It also replaces ch, like ReadQueue.
+        /// time. It also uses ch, like ReadQueue.
         /// </summary>
         public void ReadMessage(string exchange, string queue, string vhost, EventHandler<BasicDeliverEventArgs> handler, string exchangeType = "fanout",
             bool autoAck = false)
         {
             try
             {
-                ch = connection.CreateModel(); ch.BasicQos(0, 1, false);
+                if (ch.IsClosed) { ch = connection.CreateModel(); ch.BasicQos(0, 1, false); }
                 ch.ExchangeDeclare(exchange, exchangeType, true, false, null);
                 ch.QueueDeclare(queue, true, false, false, null);
                 ch.QueueBind(queue, exchange, "", null);
