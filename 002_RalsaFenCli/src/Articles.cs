@@ -2,6 +2,7 @@ using System;
 using RalsaFen.Client.Common;
 using Newtonsoft.Json;
 using System.IO;
+using System.Globalization;
 using Microsoft.Extensions.Configuration;
 namespace RalsaFen.Cli
 {
@@ -42,15 +43,20 @@ namespace RalsaFen.Cli
             doc.container = request.command.ToString() == "log" || request.command.ToString() == "revert" ? histcontainer : container;
             switch (request.filter?[0].ToString())
             {
+                // No filter, like "all", matches every article.
+                case null:
                 case "all":
                     break;
                 // "-category" expects the category as the next token, so it consumes filter[1].
                 case "-category":
                     doc.document.category = request.filter[1].ToString();
                     break;
+                case "-tag":
+                    doc.document.tag = request.filter[1].ToString();
+                    break;
                 default:
                     // Any other first token is taken as a tag, with a leading "-tag " stripped, so
-                    // both "-tag foo" and "foo" select tag "foo".
+                    // "-tag foo" in one token, and "foo", select tag "foo".
                     doc.document.tag = request.filter[0].ToString().Replace("-tag ", "");
                     break;
             }
@@ -62,7 +68,7 @@ namespace RalsaFen.Cli
                 {
                     case "-v":
                     case "-version":
-                        doc.document.version = Convert.ToDouble(request.filter[2].ToString());
+                        doc.document.version = Convert.ToDouble(request.filter[2].ToString(), CultureInfo.InvariantCulture);
                         break;
                 }
             }
@@ -192,7 +198,7 @@ namespace RalsaFen.Cli
                                     // The version is derived from the record as fetched, not from
                                     // the edited file, so any version change made in the editor is
                                     // overwritten, for example 1.0 becomes 1.1.
-                                    newContent.version = (double)item.version + 0.1;
+                                    newContent.version = (double)((decimal)item.version + 0.1m);
                                     var pushObj = hxSvc.Update(new UpdateRequest(container,newContent));
                                     if (pushObj.Success)
                                     {

@@ -45,12 +45,18 @@ namespace RalsaFen.Cli
             {
                 spinner.Start();
             }
-            _run(JsonConvert.DeserializeObject<dynamic>(request));
-            if (spin)
+            try
             {
-                spinner.Stop();
+                _run(JsonConvert.DeserializeObject<dynamic>(request));
             }
-            spinner.Dispose();
+            finally
+            {
+                if (spin)
+                {
+                    spinner.Stop();
+                }
+                spinner.Dispose();
+            }
         }
         internal abstract BasicResponse _get(object request);
         public BasicResponse Get(string request, bool spin = true)

@@ -85,18 +85,18 @@ namespace RalsaFen.Cli
                                     case "get":
                                         foreach (dynamic res in result.Results)
                                         {
-                                            File.WriteAllText(Path.Combine(BasePath, String.Format("{0}.json", request.id)), res.ToString());
-                                            Console.WriteLine(Path.Combine(BasePath, String.Format("{0}.json saved to disk.", request.id)));
+                                            File.WriteAllText(Path.Combine(BasePath, String.Format("{0}.json", res._id)), res.ToString());
+                                            Console.WriteLine(Path.Combine(BasePath, String.Format("{0}.json saved to disk.", res._id)));
                                         }
                                         break;
                                     case "set":
                                         foreach (dynamic res in result.Results)
                                         {
                                             // Each found document needs the local file that get
-                                            // wrote for this id. A missing or unparsable file ends the run at
+                                            // wrote for its _id. A missing or unparsable file ends the run at
                                             // the outer catch, and updates already sent for
                                             // earlier documents stay sent.
-                                            object newdoc = JsonConvert.DeserializeObject(File.ReadAllText(Path.Combine(BasePath, String.Format("{0}.json", request.id))));
+                                            object newdoc = JsonConvert.DeserializeObject(File.ReadAllText(Path.Combine(BasePath, String.Format("{0}.json", res._id))));
                                             Console.WriteLine(JsonHelper.FormatJson(hxSvc.Update(new UpdateRequest(request.container.ToString(), newdoc))));
                                         }
                                         break;

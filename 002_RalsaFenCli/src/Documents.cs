@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Globalization;
 using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
 using RalsaFen.Client;
@@ -38,17 +39,21 @@ namespace RalsaFen.Cli
             // kept. Every other command searches the live container.
             dynamic category = request.command.ToString() == "log" || request.command.ToString() == "revert" ? histcontainer : container;
             spec.container = category;
-            // The first filter token picks the search criterion. "all" adds none, "-category"
-            // takes the following token as the category, and anything else is taken as a tag with
-            // a leading "-tag " removed.
+            // The first filter token picks the search criterion. "all" or no filter adds none,
+            // "-category" and "-tag" take the following token as the category or tag, and anything
+            // else is taken as a tag with a leading "-tag " removed.
             dynamic dummy = request.filter?[0].ToString();
             switch (dummy)
             {
+                case null:
                 case "all": break;
                 case "-category":
                     {
                         spec.document.category = request.filter[1].ToString();
                     }
+                    break;
+                case "-tag":
+                    spec.document.tag = request.filter[1].ToString();
                     break;
                 default:
                     {
@@ -66,8 +71,8 @@ namespace RalsaFen.Cli
                 {
                     case "-v":
                     case "-version":
-                        // The version is parsed with the current culture's number format.
-                        spec.document.version = Convert.ToDouble(request.filter[2].ToString());
+                        // The version is always written with a dot, whatever the culture.
+                        spec.document.version = Convert.ToDouble(request.filter[2].ToString(), CultureInfo.InvariantCulture);
                         break;
                 }
             }
@@ -161,9 +166,9 @@ namespace RalsaFen.Cli
                                         if (File.Exists(htmlPath))
                                         {
                                             string content = File.ReadAllText(htmlPath);
-                                            // Each push adds 0.1 to the version in double
-                                            // arithmetic. For example, 2.3 becomes 2.4.
-                                            c.version = (double)c.version + 0.1;
+                                            // Each push adds 0.1 to the version in decimal
+                                            // arithmetic, so 1.1 becomes exactly 1.2.
+                                            c.version = (double)((decimal)c.version + 0.1m);
                                             c.content = content;
                                             UpdateRequest update = new UpdateRequest(container, c);
                                             BasicResponse ups = hxSvc.Update(update);
@@ -200,7 +205,7 @@ namespace RalsaFen.Cli
                                             // The new version comes from the server copy, not from
                                             // the edited file. Any version typed into the file is
                                             // replaced. For example, 1.0 becomes 1.1.
-                                            doc.version = (double)c.version + 0.1;
+                                            doc.version = (double)((decimal)c.version + 0.1m);
                                             UpdateRequest update = new UpdateRequest(container, doc);
                                             BasicResponse ups = hxSvc.Update(update);
                                             if (ups.Success)

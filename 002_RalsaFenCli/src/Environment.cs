@@ -12,7 +12,8 @@ namespace RalsaFen.Cli
         }
 
         /// <summary>
-        /// Replaces hxSvc and returns a code: 2 for sql, 1 for sandbox, 0 for production.
+        /// Replaces hxSvc and returns a code: 2 for sql, 1 for sandbox, 0 for production, none for
+        /// an unknown name.
         /// </summary>
         internal override BasicResponse _get(dynamic request)
         {
@@ -39,10 +40,10 @@ namespace RalsaFen.Cli
                     hxSvc = MegaFactory.ho = new Ho(_fac, StorageType.RavenDb);
                     return new BasicResponse() { Result = "0" };
 
-                // Leaves hxSvc unchanged, but returns "0", the same code as production.
+                // Leaves hxSvc unchanged and returns no code.
                 default:
                     Console.WriteLine("Invalid request. Please choose between Production | Sandbox | SQL");
-                    return new BasicResponse() { Result = "0" };
+                    return new BasicResponse() { Error = "Invalid environment." };
             }
         }
         internal override void _run(dynamic request)

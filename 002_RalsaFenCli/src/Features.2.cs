@@ -13,6 +13,7 @@ namespace RalsaFen.Cli
 
             switch (r.filter?[0].ToString())
             {
+                case null:
                 case "all":
                     break;
                 case "-pre":
@@ -22,6 +23,9 @@ namespace RalsaFen.Cli
                     // The category value is the second filter element, so "-category" needs a
                     // value after it.
                     request.document.category = r.filter[1].ToString();
+                    break;
+                case "-tag":
+                    request.document.tag = r.filter[1].ToString();
                     break;
                 default:
                     // Any filter that is not a known keyword is treated as a tag. The "-tag "
@@ -47,7 +51,7 @@ namespace RalsaFen.Cli
                     return;
                 }
 
-                switch (r.command.ToString())
+                switch (r.command?.ToString())
                 {
                     case null:
                         return;
@@ -89,9 +93,9 @@ namespace RalsaFen.Cli
                                         request2.document.tag = include.ToString();
                                         using (var searchResult2 = hxSvc.SearchCall("Br", "Features", request2, true, true))
                                         {
-                                            // A failed include lookup is reported, and the loop
-                                            // moves on to the remaining includes.
-                                            if (searchResult2.Success)
+                                            // A failed or empty include lookup is reported, and the
+                                            // loop moves on to the remaining includes.
+                                            if (searchResult2?.Success == true)
                                             {
                                                 Clone(searchResult2.Results[0], searchResult2.Results[0].tag.ToString());
                                                 File.WriteAllText(FeaturePath(searchResult2.Results[0].tag, ".html"), searchResult2.Results[0].html.ToString());
@@ -159,7 +163,7 @@ namespace RalsaFen.Cli
                                 // The new version is derived from the fetched record, not the
                                 // edited file, so a version typed in the editor is overwritten.
                                 // For example, a fetched version of 1 is pushed as 1.1.
-                                file.version = (double)result.version + 0.1;
+                                file.version = (double)((decimal)result.version + 0.1m);
                                 using (var response = hxSvc.Update(new UpdateRequest(featcontainer, file)))
                                 {
                                     if (response.Success)
@@ -194,7 +198,7 @@ namespace RalsaFen.Cli
                                     request2.document.tag = include.ToString();
                                     using (var searchResult2 = hxSvc.SearchCall("Br", "Features", request2, true, true))
                                     {
-                                        if (searchResult2.Success)
+                                        if (searchResult2?.Success == true)
                                         {
                                             New(searchResult2.Results[0], searchResult2.Results[0].tag.ToString());
                                             File.WriteAllText(FeaturePath(searchResult2.Results[0].tag, ".html"), searchResult2.Results[0].html.ToString());
@@ -224,7 +228,7 @@ namespace RalsaFen.Cli
                                 string html = File.ReadAllText(htmlPath);
                                 // Each push raises the version by 0.1 from the fetched value,
                                 // whether or not the local HTML changed.
-                                result.version = (double)result.version + 0.1;
+                                result.version = (double)((decimal)result.version + 0.1m);
                                 result.html = html;
                                 using (var response = hxSvc.Update(new UpdateRequest(featcontainer, result)))
                                 {

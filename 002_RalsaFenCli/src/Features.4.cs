@@ -57,8 +57,8 @@ namespace RalsaFen.Cli
                 }
                 else if (ops == "N")
                 {
-                    // newtag is non-empty here, so the prompts run again without asking for a tag.
-                    New(c,newtag);
+                    // The prompts run again, starting with a new tag.
+                    New(c,null);
                 }
             }
             else

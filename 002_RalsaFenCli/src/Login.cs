@@ -107,7 +107,7 @@ namespace RalsaFen.Cli
         internal void AskForCredentials(dynamic request)
         {
             string email;
-            if (request.user != null)
+            if (request?.user != null)
                 email = request.user.ToString();
             else
             {

@@ -38,9 +38,10 @@ namespace RalsaFen.Cli
             try
             {
                 var cmd = factory.Get(name);
-                // login and environment answer with a result; the other commands run.
+                // login and environment answer with a result, with no spinner over login's prompt;
+                // the other commands run.
                 if (name == "login" || name == "environment")
-                    cmd.Get(request);
+                    cmd.Get(request, false);
                 else
                     cmd.Run(request);
             }

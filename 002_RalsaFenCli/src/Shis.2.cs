@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Globalization;
 using Newtonsoft.Json;
 using RalsaFen.Client.Common;
 
@@ -21,12 +22,17 @@ namespace RalsaFen.Cli
             // PRE PROCESS
             // EXTRACT TAG OR CATEGORY FROM FILTER
             switch (request.filter?[0].ToString()) {
-                // "all" adds no filter, so the search matches every document.
+                // "all", or no filter, adds none, so the search matches every document.
+                case null:
                 case "all":
                     break;
 
                 case "-category":
                     query.document.category = request.filter[1].ToString();
+                    break;
+
+                case "-tag":
+                    query.document.tag = request.filter[1].ToString();
                     break;
 
                 default:
@@ -43,7 +49,7 @@ namespace RalsaFen.Cli
                 switch (request.filter?[1]?.ToString()) {
                     case "-v":
                     case "-version":
-                        query.document.version = Convert.ToDouble(request.filter[2].ToString());
+                        query.document.version = Convert.ToDouble(request.filter[2].ToString(), CultureInfo.InvariantCulture);
                         break;
                 }
             }
@@ -157,10 +163,9 @@ namespace RalsaFen.Cli
                             var js=  !File.Exists(jsPath)? "" : File.ReadAllText(jsPath);
                             var css= !File.Exists(cssPath)? "" : File.ReadAllText(cssPath);
                             
-                            // Each push raises the version by 0.1 as a double, so 1.0 becomes 1.1;
-                            // binary rounding can give values like 1.2000000000000002 after
-                            // repeated pushes.
-                            fl.version = (Double)fl.version+0.1;
+                            // Each push raises the version by 0.1 in decimal arithmetic, so 1.0
+                            // becomes 1.1 and 1.1 becomes exactly 1.2.
+                            fl.version = (Double)((decimal)fl.version+0.1m);
                             fl.html = html;
                             fl.js =js;
                             fl.css = css;
@@ -203,7 +208,7 @@ namespace RalsaFen.Cli
                             dynamic feature = JsonConvert.DeserializeObject(File.ReadAllText(jsonPath));
                             // The version comes from the fetched record, not the edited file, so a
                             // version typed into the JSON is replaced.
-                            feature.version = (Double)fl.version+0.1;
+                            feature.version = (Double)((decimal)fl.version+0.1m);
                             var testResultUpdate = hxSvc.Update(new UpdateRequest(container, feature));
                             if(testResultUpdate.Success)
                             {

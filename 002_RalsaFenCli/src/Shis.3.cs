@@ -11,7 +11,7 @@ namespace RalsaFen.Cli
             try
             {
                 webReq = WebRequest.Create($"{_config["WebAppUrl"]}/Pages/update/{_config["HoxAlias"]}/{tag}");
-                webReq.GetResponse();
+                webReq.GetResponse().Dispose();
             }
             catch
             {

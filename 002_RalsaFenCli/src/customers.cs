@@ -101,24 +101,9 @@ namespace RalsaFen.Cli
                                     }
                                     catch (Exception ex)
                                     {
-                                        // A failure anywhere in one customer's update deletes that
-                                        // customer's record from the live container and copies it
-                                        // to the history log.
+                                        // A failure in one customer's update is reported, and the
+                                        // customer's record is left as it is.
                                         Console.WriteLine(ex.Message);
-                                        SearchRequest dr = new SearchRequest(container, new { _id = item._id });
-                                        var br = hxSvc.Delete(dr);
-                                        if (br.Success)
-                                        {
-                                            Console.WriteLine("{0} has been deleted. ", item._id);
-                                            // The copy keeps the old id in originalid and clears
-                                            // _id, so the history insert gets a fresh id instead
-                                            // of clashing with the deleted record.
-                                            item.originalid = item._id;
-                                            item._id = null;
-                                            hxSvc.Add(new InsertRequest(histcontainer, item));
-                                        }
-                                        else
-                                            Console.WriteLine(br.Error);
                                     }
                                 }
 

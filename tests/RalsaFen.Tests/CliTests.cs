@@ -44,6 +44,7 @@ namespace RalsaFen.Tests
             Assert.False(File.Exists("settings.hx"));
             // A refused login asks again, which reads keys from a terminal.
             Assert.Contains("Invalid user or password.", Cli("login {\"user\":\"demo@ralsafen.example\",\"pwd\":\"bad\",\"save\":false}"));
+            Assert.Contains("Login:", Cli("login null"));
 
             Assert.Contains("Exiting...", Cli("quit"));
             Assert.Contains("environment", Cli("help"));
@@ -59,6 +60,7 @@ namespace RalsaFen.Tests
             Assert.Contains("Switched to sql mode.", Cli("environment {\"env\":\"sql\"}"));
             Assert.Equal("Mysql", Storage());
             Assert.Contains("Invalid request. Please choose", Cli("environment {\"env\":\"staging\"}"));
+            Assert.Null(new MegaFactory().Get("environment").Get("{\"env\":\"staging\"}", false).Result);
             Assert.Equal("Mysql", Storage());
             Assert.Contains("sandbox", Cli("environment {\"env\":\"sandbox\"}"));
             Assert.Contains("production", Cli("environment {\"env\":\"production\"}"));
@@ -94,6 +96,10 @@ namespace RalsaFen.Tests
             Cli("container {\"command\":\"update\",\"container\":\"contacts\",\"id\":\"filtered\",\"filter\":\"{\\\"name\\\":\\\"Robert\\\"}\",\"field\":\"vip\",\"value\":true}");
             Assert.Equal(JTokenType.Boolean, Backend.Find(Demo, "contacts", new { name = "Robert" })["vip"].Type);
             Assert.Contains("Oops!", Cli("container {\"command\":\"get\",\"container\":\"contacts\"}"));
+            // Each document that get finds has a file of its own.
+            File.Delete("contact-eve.json");
+            Cli("container {\"command\":\"get\",\"container\":\"contacts\",\"id\":\"all\"}");
+            Assert.Contains("Eve", File.ReadAllText("contact-eve.json"));
 
             Assert.Contains("New profile created with success!", Cli("profiles {\"command\":\"new\",\"name\":\"support\",\"description\":\"Help desk\"}"));
             Assert.Contains("Help desk", Cli("profiles {\"command\":\"show\",\"filter\":[\"all\"]}"));
@@ -108,6 +114,7 @@ namespace RalsaFen.Tests
             Cli("login {\"user\":\"demo@ralsafen.example\",\"pwd\":\"demo-pwd\",\"save\":false}");
             Assert.Contains("0.9", Cli("shis {\"command\":\"log\",\"filter\":[\"welcome\"]}"));
             Assert.Contains("orders", Cli("shis {\"command\":\"show\",\"filter\":[\"-category\",\"shop\"]}"));
+            Assert.Contains("welcome", Cli("shis {\"command\":\"show\"}"));
             Cli("shis {\"command\":\"pull\",\"filter\":[\"welcome\"]}");
             File.WriteAllText("welcome.html", "<h1>Pushed</h1>");
             Assert.Contains("App welcome successfully pushed.", Cli("shis {\"command\":\"push\",\"filter\":[\"welcome\"]}"));
@@ -129,6 +136,8 @@ namespace RalsaFen.Tests
         {
             Cli("loginweb \"" + Master + "\"");
             Assert.Contains("contactform", Cli("features {\"command\":\"show\",\"filter\":[\"all\"]}"));
+            Assert.Contains("contactform", Cli("features {\"command\":\"show\"}"));
+            Assert.Equal("", Cli("features {\"filter\":[\"all\"]}"));
             Cli("features {\"command\":\"pull\",\"filter\":[\"contactform\"]}");
             File.WriteAllText("contactform.html", "<form>New</form>");
             Assert.Contains("Feature contactform successfully pushed.", Cli("features {\"command\":\"push\",\"filter\":[\"contactform\"]}"));
@@ -142,11 +151,17 @@ namespace RalsaFen.Tests
 
             Cli("loginweb \"" + Demo + "\"");
             Assert.Contains("Hello world", Cli("articles {\"command\":\"show\",\"filter\":[\"all\"]}"));
+            Assert.Contains("Hello world", Cli("articles {\"command\":\"show\"}"));
+            Assert.Contains("Hello world", Cli("articles {\"command\":\"show\",\"filter\":[\"-tag\",\"hello\"]}"));
             Cli("articles {\"command\":\"pull\",\"filter\":[\"hello\"]}");
             File.WriteAllText("hello.html", "<p>Second</p>");
             Assert.Contains("Article hello successfully pushed.", Cli("articles {\"command\":\"push\",\"filter\":[\"hello\"]}"));
             Assert.Contains("hello reverted", Cli("articles {\"command\":\"revert\",\"filter\":[\"hello\"]}"));
             Assert.Contains("User guide", Cli("documents {\"command\":\"show\",\"filter\":[\"-category\",\"help\"]}"));
+            Cli("documents {\"command\":\"pull\",\"filter\":[\"guide\"]}");
+            Cli("documents {\"command\":\"push\",\"filter\":[\"guide\"]}");
+            Cli("documents {\"command\":\"push\",\"filter\":[\"guide\"]}");
+            Assert.Contains("User guide", Cli("documents {\"command\":\"show\",\"filter\":[\"guide\",\"-v\",\"1.2\"]}"));
             Cli("documents {\"command\":\"clone\",\"filter\":[\"guide\"],\"newtag\":\"guide2\"}", "Guide two\n\n\n");
             Assert.Contains("has been deleted", Cli("documents {\"command\":\"delete\",\"filter\":[\"guide2\"]}"));
 
@@ -154,6 +169,9 @@ namespace RalsaFen.Tests
             Assert.Contains("demo@ralsafen.example", Cli("customers {\"command\":\"show\",\"id\":\"all\"}"));
             Cli("customers {\"command\":\"update\",\"id\":\"all\",\"container\":\"contacts\",\"filter\":{\"name\":\"Eve\"},\"field\":\"checked\",\"value\":\"yes\"}");
             Assert.Equal("yes", (string)Backend.Find(Demo, "contacts", new { name = "Eve" })["checked"]);
+            // An update that fails (no field named) leaves the customers in place.
+            Cli("customers {\"command\":\"update\",\"id\":\"all\",\"container\":\"contacts\",\"filter\":{\"name\":\"Eve\"},\"value\":\"no\"}");
+            Assert.NotNull(Backend.Find(Master, "hoxcustomers", new { tag = "demo" }));
             Assert.Contains("Customer demo successfully pushed.", Cli("customers {\"command\":\"edit\",\"id\":\"cust-demo\"}"));
             Assert.Contains("It isn't possible to delete more than 1 customer", Cli("customers {\"command\":\"delete\",\"id\":\"all\"}"));
             var live = Backend.Find(Master, "hoxcustomers", new { tag = "demo" });
