@@ -115,7 +115,7 @@ namespace RalsaFen.Local.Api.Controllers
     [HttpPut, HttpPost]
     [Route("{tag}/Auth")]
     [SetAliasAsync]
-    public AuthResponse Auth([FromBody] AuthRequest request, string tag)
+    public async Task<AuthResponse> Auth([FromBody] AuthRequest request, string tag)
     {
       try
       {
@@ -141,7 +141,7 @@ namespace RalsaFen.Local.Api.Controllers
             return new AuthResponse { Success = false, Error = "Invalid auth token, please try again." };
           }
           var identity = new ClaimsIdentity(principal.Claims, "password");
-          HttpContext.SignInAsync("Cookies", new ClaimsPrincipal(identity),
+          await HttpContext.SignInAsync("Cookies", new ClaimsPrincipal(identity),
             new AuthenticationProperties { ExpiresUtc = DateTime.Now.AddMinutes(1440) });
           form.Result = "/App/" + tag;
         }

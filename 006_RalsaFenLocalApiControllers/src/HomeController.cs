@@ -32,10 +32,9 @@ namespace RalsaFen.Local.Api.Controllers
         }
 
         /// <summary>
-        /// One static WebClient is shared by every request, and its credentials are reassigned on
-        /// each upload.
+        /// Each request has its own WebClient, which takes the FTP credentials for its upload.
         /// </summary>
-        private static WebClient client = new WebClient();
+        private WebClient client = new WebClient();
 
         [HttpPost]
         public async Task<IActionResult> CdnSecretUpload([FromForm] IFormFile file, [FromHeader] string secret)

@@ -30,7 +30,7 @@ namespace RalsaFen.Local.Api.Controllers
             return View("Index", f);
         }
 
-        private static string EncodeInitArgument(string value)
+        internal static string EncodeInitArgument(string value)
         {
             // Applies JavaScript string escaping first, then HTML escaping, because the value ends
             // up inside a quoted JS string literal that itself sits inside an HTML attribute. A
@@ -138,7 +138,7 @@ namespace RalsaFen.Local.Api.Controllers
                             ,custumerid= secretkey
                             , amount = amountInCents
                             , token = stripeToken
-                            , email = form["stripeEmail"]
+                            , email = form["stripeEmail"].ToString()
                             , subscription = false
                         });
 

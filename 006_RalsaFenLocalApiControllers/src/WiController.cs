@@ -244,7 +244,7 @@ namespace RalsaFen.Local.Api.Controllers
                 //Set alias in cookie
                 Response.Cookies.Append("HoxAlias", alias, new CookieOptions() { Path = "/" });
             }
-            if (string.IsNullOrEmpty(resp.Error))
+            if (!resp.Success && string.IsNullOrEmpty(resp.Error))
             {
                 resp.Error = "Sorry, wasn't possible to contact the authentication server. Please try again.";
             }
@@ -260,7 +260,7 @@ namespace RalsaFen.Local.Api.Controllers
         [AllowAnonymous]
         [HttpGet]
         [Route("Wi/{alias}/{token}/TokenAuth")]
-        public IActionResult TokenAuth(string alias, string token)
+        public async Task<IActionResult> TokenAuth(string alias, string token)
         {
             try
             {
@@ -281,7 +281,7 @@ namespace RalsaFen.Local.Api.Controllers
                 //Signin with new identity
                 var identity = new ClaimsIdentity(principal.Claims, "password");
 
-                HttpContext.SignInAsync("Cookies", new ClaimsPrincipal(identity),
+                await HttpContext.SignInAsync("Cookies", new ClaimsPrincipal(identity),
                 new AuthenticationProperties { ExpiresUtc = DateTime.Now.AddMinutes(1440) });
 
                 Response.Cookies.Append("HoxAlias", alias, new CookieOptions() { Path = "/" });
@@ -330,7 +330,7 @@ namespace RalsaFen.Local.Api.Controllers
             if (res!=null && res.Success)
             {
                 hform.Html = GetHtmlCssJsCombined(res.Results[0].css?.ToString(), res.Results[0].html?.ToString(), res.Results[0].js?.ToString());
-                hform.TagInit = "ng-init=Getform('" + tag.ToLower() + "')";
+                hform.TagInit = "ng-init=\"Getform('" + PayController.EncodeInitArgument(tag.ToLower()) + "')\"";
             }
             return View(hform);
         }
@@ -435,6 +435,21 @@ namespace RalsaFen.Local.Api.Controllers
         [Route("/wi/list/{container}")]
         public Object List(string container, [FromBody]dynamic parameters)
         {
+            // Only an admin, or a profile granted an app of this container, may list it.
+            if (!IsAdmin())
+            {
+                SearchResult granted = svc.Search(new SearchRequest(
+                    container: "hoxprivileges",
+                    secretkey: GetSecretKey(),
+                    document: new { profile = GetClaim("profile") }));
+                SearchResult apps = svc.Search(new SearchRequest(
+                    container: "hoxshi",
+                    secretkey: GetSecretKey(),
+                    document: new { container = container }));
+                if (granted?.Success != true || apps?.Success != true
+                    || !apps.Results.Any(a => granted.Results.Any(g => Convert.ToString(g.app) == Convert.ToString(a.tag))))
+                    return Json(new { Success = false, Error = "Access denied." });
+            }
             if (parameters == null)
                 parameters = new { };
             SearchResult ret = svc.Search(new SearchRequest(

@@ -210,8 +210,10 @@ namespace RalsaFen.Local.Api.Controllers
                             Models.HoxForm formhx = Newtonsoft.Json.JsonConvert.DeserializeObject
                                                         <Models.HoxForm>(strFile);
 
-                            formhx.TagInit = area == "pages" ? $"ng-init=Setup('{alias}', '{tag}')"
-                                            : $"ng-init=\"Setup('{tag}','{user}','Y');StartMqtt('topic','test', '{this.config["mqttuser"]}', '{this.config["mqttpwd"]}','{alias}');\"";
+                            // The values are encoded for a JS string in a quoted attribute; the
+                            // broker's user and password stay on the server.
+                            formhx.TagInit = area == "pages" ? $"ng-init=\"Setup('{PayController.EncodeInitArgument(alias)}', '{PayController.EncodeInitArgument(tag)}')\""
+                                            : $"ng-init=\"Setup('{PayController.EncodeInitArgument(tag)}','{PayController.EncodeInitArgument(user)}','Y');StartMqtt('topic','test', '', '','{PayController.EncodeInitArgument(alias)}');\"";
                             formhx.Alias = alias;
 
                             return formhx;
@@ -221,16 +223,17 @@ namespace RalsaFen.Local.Api.Controllers
                     {
                         using (SearchResult result = this.svc.SearchCall("Wi", "GetFormFromAlias", new { id = alias, tag = tag.ToLower(), user = "" }, false, false))
                         {
+                            // Only a form that was found is cached, so a failed lookup is tried
+                            // again on the next request.
                             if (result != null && result.Success)
                             {
                                 dynamic row = ((object[])result.Results)[0];
                                 form.Html = GetHtmlCssJsCombined(row.css?.ToString(), row.html?.ToString(), row.js?.ToString());
+                                System.IO.File.WriteAllText(cachePath, Newtonsoft.Json.JsonConvert.SerializeObject(form));
                             }
 
-                            System.IO.File.WriteAllText(cachePath, Newtonsoft.Json.JsonConvert.SerializeObject(form));
-
-                            form.TagInit = area == "pages" ? $"ng-init=Setup('{alias}', '{tag}')"
-                                           : $"ng-init=\"Setup('{tag}','{user}','Y');StartMqtt('topic','test', '{this.config["mqttuser"]}', '{this.config["mqttpwd"]}','{alias}');\"";
+                            form.TagInit = area == "pages" ? $"ng-init=\"Setup('{PayController.EncodeInitArgument(alias)}', '{PayController.EncodeInitArgument(tag)}')\""
+                                           : $"ng-init=\"Setup('{PayController.EncodeInitArgument(tag)}','{PayController.EncodeInitArgument(user)}','Y');StartMqtt('topic','test', '', '','{PayController.EncodeInitArgument(alias)}');\"";
                             form.Alias = alias;
                         }
                     }
@@ -264,7 +267,7 @@ namespace RalsaFen.Local.Api.Controllers
 
                 request.Credentials = new NetworkCredential(this.config["ftpuser"], this.config["ftppwd"]);
 
-                await request.GetResponseAsync();
+                (await request.GetResponseAsync()).Dispose();
             }
             catch (Exception)
             {
@@ -282,12 +285,12 @@ namespace RalsaFen.Local.Api.Controllers
 
                 request.Credentials = new NetworkCredential(this.config["privateftpuser"], this.config["privateftppwd"]);
 
-                await request.GetResponseAsync();
+                (await request.GetResponseAsync()).Dispose();
             }
             catch (WebException ex)
             {
                 FtpWebResponse response = (FtpWebResponse)ex.Response;
-                string errorMessage = response.StatusDescription;
+                string errorMessage = response?.StatusDescription;
             }
         }
     }

@@ -56,7 +56,7 @@ namespace RalsaFen.Local.Api.Controllers
             {
                 r.Results[0].html = null;
                 var res = svc.SearchCall("Wi", "SearchFromAlias", new { alias = RouteData.Values["alias"]?.ToString(), container = r.Results[0].container.ToString(), parameters = new { } });
-                return Json(new { success = true, form = r.Results[0], list = res.Results });
+                return Json(new { success = true, form = r.Results[0], list = res?.Results });
             }
             return Json(new { success = false });
         }
@@ -244,7 +244,7 @@ namespace RalsaFen.Local.Api.Controllers
             {
                 r.Results[0].html = null;
                 var res = svc.SearchCall("Wi", "SearchFromAlias", new { alias = alias, container = r.Results[0].container.ToString(), parameters = new { } });
-                return Json(new { success = true, form = r.Results[0], list = res.Results });
+                return Json(new { success = true, form = r.Results[0], list = res?.Results });
             }
             return Json(new { success = false });
         }

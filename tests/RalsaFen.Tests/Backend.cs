@@ -22,7 +22,8 @@ namespace RalsaFen.Tests
         {
             App = HoxDb.Program.Build(new string[0]);
             App.StartAsync().GetAwaiter().GetResult();
-            new Thread(() => RalsaFen.Local.Api.Program.Main(new[] { "--applicationName", "RalsaFen.Local.Api" })) { IsBackground = true }.Start();
+            // With the broker's password among its settings, as a deployment may have it (it must not reach a page).
+            new Thread(() => RalsaFen.Local.Api.Program.Main(new[] { "--applicationName", "RalsaFen.Local.Api", "--mqttpwd", "mqtt-pwd" })) { IsBackground = true }.Start();
             using (var http = new HttpClient())
                 for (var i = 0; i < 100; i++)
                 {

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
@@ -72,7 +73,9 @@ namespace RalsaFen.Tests
             row["name"] = "Appy2";
             Assert.True((bool)(await Json(HttpMethod.Put, "/App/update/orders", row))["Success"]);
             await Send(HttpMethod.Delete, "/App/delete/orders/x");
-            Assert.Contains("<table></table>", await Page("/App/orders", "demo"));
+            var page = await Page("/App/orders", "demo");
+            Assert.Contains("<table></table>", page);
+            Assert.DoesNotContain("mqtt-pwd", page);
             Assert.Equal("/App/orders/Login", (await Send(HttpMethod.Get, "/App/orders/Logout", null, "demo")).Headers.Location.ToString());
             Assert.Equal(HttpStatusCode.Redirect, (await Send(HttpMethod.Get, "/App/getform/orders")).StatusCode);
 
@@ -80,12 +83,23 @@ namespace RalsaFen.Tests
             Assert.Equal("/App/orders/x", (await Send(HttpMethod.Get, "/App/orders/x/Logout", null, "demo")).Headers.Location.ToString());
             Assert.Contains("ng-init=SetTag", await Page("/App/mylogin/orders", "demo"));
             Assert.Equal("{}", (string)await Json(HttpMethod.Get, "/App/update/demo/orders"));
+
+            // A user's name goes into the page's init as a JS string.
+            new Ho(new Client.Factory("http", "demo-secret-0002")).Add(new InsertRequest("hoxusers", new { user = "dan", pwd = "dan-pwd", name = "Dan O'Neil", profile = "wi" }));
+            await Json(HttpMethod.Post, "/App/orders/Auth", new { user = "dan", pwd = "dan-pwd" }, "demo");
+            Assert.Contains("Setup('orders','Dan O\\u0027Neil','Y')", await Page("/App/orders", "demo"));
         }
 
         [Fact]
         public async Task OWiAndPagesRoutes()
         {
             Assert.Contains("<table></table>", await Page("/oWi/demo/orders"));
+            Assert.Contains("ng-init=\"Setup('demo', 'orders')\"", await Page("/oWi/demo/orders"));
+            // A page that is not there yet is shown once it is made.
+            File.Delete("demo-later.hx");
+            Assert.Contains("Sorry", await Page("/oWi/demo/later"));
+            new Ho(new Client.Factory("http", "demo-secret-0002")).Add(new InsertRequest("hoxshi", new { tag = "later", html = "<p>Later</p>" }));
+            Assert.Contains("<p>Later</p>", await Page("/oWi/demo/later"));
             Assert.Contains("<table></table>", await Page("/oWi/orders", "demo"));
             Assert.Equal("{}", (string)await Json(HttpMethod.Get, "/Pages/update/demo/orders"));
             Assert.True(File.Exists("demo-orders.hx"));
@@ -175,6 +189,7 @@ namespace RalsaFen.Tests
             Assert.True((bool)(await Json(HttpMethod.Get, "/wi/bytag/orders"))["Success"]);
             Assert.True((bool)(await Json(HttpMethod.Get, "/wi/cat/pages"))["Success"]);
             Assert.NotEmpty((JArray)await Json(HttpMethod.Post, "/wi/list/contacts", new { }));
+            Assert.Equal("Access denied.", (string)(await Json(HttpMethod.Post, "/wi/list/hoxusers", new { }))["Error"]);
             Assert.True((bool)(await Json(HttpMethod.Put, "/wi/insert/orders", new { name = "Wio", pwd = "p" }))["Success"]);
             var row = Backend.Find(demo, "contacts", new { name = "Wio" });
             Assert.True((bool)(await Json(HttpMethod.Put, "/wi/update/orders", row))["Success"]);
@@ -210,6 +225,9 @@ namespace RalsaFen.Tests
             Assert.True((bool)(await Upload("demo-secret-0002", Encoding.UTF8.GetBytes("png")))["Success"]);
             Assert.Equal("png", File.ReadAllText("/tmp/ralsafen-ftp/demo/pic.png"));
             Assert.Contains("exceeds the size limit", (string)(await Upload("demo-secret-0002", new byte[5000000]))["Error"]);
+            // Uploads at the same time each go through.
+            foreach (var r in await Task.WhenAll(Enumerable.Range(0, 4).Select(i => Upload("demo-secret-0002", new byte[4000000]))))
+                Assert.True((bool)r["Success"], (string)r["Error"]);
             Assert.Equal("Invalid request", (string)(await Upload("nobody", new byte[3]))["Error"]);
         }
     }
