@@ -198,7 +198,7 @@ namespace RalsaFen.Cli
                                     // The version is derived from the record as fetched, not from
                                     // the edited file, so any version change made in the editor is
                                     // overwritten, for example 1.0 becomes 1.1.
-                                    newContent.version = (double)((decimal)item.version + 0.1m);
+                                    newContent.version = NextVersion(item.version);
                                     var pushObj = hxSvc.Update(new UpdateRequest(container,newContent));
                                     if (pushObj.Success)
                                     {

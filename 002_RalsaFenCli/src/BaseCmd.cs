@@ -58,6 +58,14 @@ namespace RalsaFen.Cli
                 spinner.Dispose();
             }
         }
+        /// <summary>
+        /// The version after a push: 0.1 more, added in decimal so that 1.1 becomes exactly 1.2.
+        /// </summary>
+        internal static double NextVersion(dynamic version)
+        {
+            return (double)((decimal)version + 0.1m);
+        }
+
         internal abstract BasicResponse _get(object request);
         public BasicResponse Get(string request, bool spin = true)
         {

@@ -166,9 +166,9 @@ namespace RalsaFen.Cli
                                         if (File.Exists(htmlPath))
                                         {
                                             string content = File.ReadAllText(htmlPath);
-                                            // Each push adds 0.1 to the version in decimal
-                                            // arithmetic, so 1.1 becomes exactly 1.2.
-                                            c.version = (double)((decimal)c.version + 0.1m);
+                                            // Each push adds 0.1 to the version. For example, 2.3
+                                            // becomes 2.4.
+                                            c.version = NextVersion(c.version);
                                             c.content = content;
                                             UpdateRequest update = new UpdateRequest(container, c);
                                             BasicResponse ups = hxSvc.Update(update);
@@ -205,7 +205,7 @@ namespace RalsaFen.Cli
                                             // The new version comes from the server copy, not from
                                             // the edited file. Any version typed into the file is
                                             // replaced. For example, 1.0 becomes 1.1.
-                                            doc.version = (double)((decimal)c.version + 0.1m);
+                                            doc.version = NextVersion(c.version);
                                             UpdateRequest update = new UpdateRequest(container, doc);
                                             BasicResponse ups = hxSvc.Update(update);
                                             if (ups.Success)

@@ -163,7 +163,7 @@ namespace RalsaFen.Cli
                                 // The new version is derived from the fetched record, not the
                                 // edited file, so a version typed in the editor is overwritten.
                                 // For example, a fetched version of 1 is pushed as 1.1.
-                                file.version = (double)((decimal)result.version + 0.1m);
+                                file.version = NextVersion(result.version);
                                 using (var response = hxSvc.Update(new UpdateRequest(featcontainer, file)))
                                 {
                                     if (response.Success)
@@ -228,7 +228,7 @@ namespace RalsaFen.Cli
                                 string html = File.ReadAllText(htmlPath);
                                 // Each push raises the version by 0.1 from the fetched value,
                                 // whether or not the local HTML changed.
-                                result.version = (double)((decimal)result.version + 0.1m);
+                                result.version = NextVersion(result.version);
                                 result.html = html;
                                 using (var response = hxSvc.Update(new UpdateRequest(featcontainer, result)))
                                 {

@@ -163,9 +163,8 @@ namespace RalsaFen.Cli
                             var js=  !File.Exists(jsPath)? "" : File.ReadAllText(jsPath);
                             var css= !File.Exists(cssPath)? "" : File.ReadAllText(cssPath);
                             
-                            // Each push raises the version by 0.1 in decimal arithmetic, so 1.0
-                            // becomes 1.1 and 1.1 becomes exactly 1.2.
-                            fl.version = (Double)((decimal)fl.version+0.1m);
+                            // Each push raises the version by 0.1, so 1.0 becomes 1.1.
+                            fl.version = NextVersion(fl.version);
                             fl.html = html;
                             fl.js =js;
                             fl.css = css;
@@ -208,7 +207,7 @@ namespace RalsaFen.Cli
                             dynamic feature = JsonConvert.DeserializeObject(File.ReadAllText(jsonPath));
                             // The version comes from the fetched record, not the edited file, so a
                             // version typed into the JSON is replaced.
-                            feature.version = (Double)((decimal)fl.version+0.1m);
+                            feature.version = NextVersion(fl.version);
                             var testResultUpdate = hxSvc.Update(new UpdateRequest(container, feature));
                             if(testResultUpdate.Success)
                             {

@@ -210,10 +210,7 @@ namespace RalsaFen.Local.Api.Controllers
                             Models.HoxForm formhx = Newtonsoft.Json.JsonConvert.DeserializeObject
                                                         <Models.HoxForm>(strFile);
 
-                            // The values are encoded for a JS string in a quoted attribute; the
-                            // broker's user and password stay on the server.
-                            formhx.TagInit = area == "pages" ? $"ng-init=\"Setup('{PayController.EncodeInitArgument(alias)}', '{PayController.EncodeInitArgument(tag)}')\""
-                                            : $"ng-init=\"Setup('{PayController.EncodeInitArgument(tag)}','{PayController.EncodeInitArgument(user)}','Y');StartMqtt('topic','test', '', '','{PayController.EncodeInitArgument(alias)}');\"";
+                            formhx.TagInit = FormInit(alias, tag, area, user);
                             formhx.Alias = alias;
 
                             return formhx;
@@ -232,8 +229,7 @@ namespace RalsaFen.Local.Api.Controllers
                                 System.IO.File.WriteAllText(cachePath, Newtonsoft.Json.JsonConvert.SerializeObject(form));
                             }
 
-                            form.TagInit = area == "pages" ? $"ng-init=\"Setup('{PayController.EncodeInitArgument(alias)}', '{PayController.EncodeInitArgument(tag)}')\""
-                                           : $"ng-init=\"Setup('{PayController.EncodeInitArgument(tag)}','{PayController.EncodeInitArgument(user)}','Y');StartMqtt('topic','test', '', '','{PayController.EncodeInitArgument(alias)}');\"";
+                            form.TagInit = FormInit(alias, tag, area, user);
                             form.Alias = alias;
                         }
                     }
@@ -245,6 +241,16 @@ namespace RalsaFen.Local.Api.Controllers
             {
                 form = null;
             }
+        }
+
+        /// <summary>
+        /// The form's ng-init: the values are encoded for a JS string in a quoted attribute, and
+        /// the broker's user and password stay on the server.
+        /// </summary>
+        private static string FormInit(string alias, string tag, string area, string user)
+        {
+            return area == "pages" ? $"ng-init=\"Setup('{PayController.EncodeInitArgument(alias)}', '{PayController.EncodeInitArgument(tag)}')\""
+                : $"ng-init=\"Setup('{PayController.EncodeInitArgument(tag)}','{PayController.EncodeInitArgument(user)}','Y');StartMqtt('topic','test', '', '','{PayController.EncodeInitArgument(alias)}');\"";
         }
 
         private static string GetFormCachePath(string alias, string tag)
