@@ -34,10 +34,11 @@ namespace RalsaFen.Client.Common
         {
             _config = config;
             _storageType = storage.ToString();
-            // A null or empty url keeps the current HttpClient; the url itself never reaches the
-            // requests, which always use the configured service URL.
+            // A null or empty url keeps the current HttpClient; otherwise the old one is released and
+            // replaced. The url itself never reaches the requests, which always use the configured service URL.
             if (!string.IsNullOrEmpty(url))
             {
+                Service?.Dispose();
                 Service = new HttpClient();
             }
             return (IHoServerConnector)this;
