@@ -21,13 +21,12 @@ namespace RalsaFen.Cli
 
         internal override void _run(dynamic request)
         {
-            var hz = hxSvc;
             // A request without a container value throws here at run time.
             string folder = request.container.ToString();
             
             // The record data to insert is read from request.filter.
             var insertRequest = new InsertRequest(folder, request.filter);
-            var response = hz.Add(insertRequest);           
+            var response = hxSvc.Add(insertRequest);           
 
             Console.WriteLine(JsonHelper.FormatJson(response));            
         }

@@ -149,10 +149,10 @@ namespace RalsaFen.Cli
                     UseShellExecute = true,
                     CreateNoWindow = true
                 };
-                using (var processFormRoot = Process.Start(p))
+                using (var editor = Process.Start(p))
                 {
                     Console.WriteLine("Please check the external editor [" + _config["TextEditor"] + "]");
-                    processFormRoot.WaitForExit();
+                    editor.WaitForExit();
                 }
                 return true;
             }

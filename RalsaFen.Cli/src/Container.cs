@@ -54,7 +54,6 @@ namespace RalsaFen.Cli
                     }
 
                     SearchResult result = hxSvc.SearchCall("Ho", "Search", sr, true, true);
-                    sr = null;
 
                     if (result != null)
                     {
@@ -104,7 +103,6 @@ namespace RalsaFen.Cli
                             }
                         }
                     }
-                    result = null;
                 }
                 catch
                 {

@@ -19,10 +19,9 @@ namespace RalsaFen.Cli
         /// </summary>
         internal override void _run(dynamic request)
         {
-            var hoHandler = hxSvc;
             // The dynamic container is turned into a string, and the filter is passed through as
             // the search document.
-            Console.WriteLine(JsonHelper.FormatJson(hoHandler.Count(new SearchRequest(container: request.container.ToString(), document: request.filter))));
+            Console.WriteLine(JsonHelper.FormatJson(hxSvc.Count(new SearchRequest(container: request.container.ToString(), document: request.filter))));
         }
 
         internal override SearchResult _search(dynamic request)

@@ -22,11 +22,10 @@ namespace RalsaFen.Cli
         /// </summary>
         internal override void _run(dynamic request)
         {
-            var hoHandler = hxSvc;
             // This cast fails at runtime when container cannot convert to string.
             string container = (string)request.container;
             Console.WriteLine(
-            JsonHelper.FormatJson(hoHandler.Delete(new SearchRequest(container, request.filter, true))));
+            JsonHelper.FormatJson(hxSvc.Delete(new SearchRequest(container, request.filter, true))));
         }
 
         internal override SearchResult _search(dynamic request)

@@ -37,13 +37,11 @@ namespace RalsaFen.Cli
             var spec = new SearchRequest { document = JsonConvert.DeserializeObject("{}") };
             // The log and revert commands search the history container, where prior versions are
             // kept. Every other command searches the live container.
-            dynamic category = request.command.ToString() == "log" || request.command.ToString() == "revert" ? histcontainer : container;
-            spec.container = category;
+            spec.container = request.command.ToString() == "log" || request.command.ToString() == "revert" ? histcontainer : container;
             // The first filter token picks the search criterion. "all" or no filter adds none,
             // "-category" and "-tag" take the following token as the category or tag, and anything
             // else is taken as a tag with a leading "-tag " removed.
-            dynamic dummy = request.filter?[0].ToString();
-            switch (dummy)
+            switch (request.filter?[0].ToString())
             {
                 case null:
                 case "all": break;
@@ -66,8 +64,7 @@ namespace RalsaFen.Cli
             // branch does not match it.
             if (request.filter?.Count > 1)
             {
-                dummy = request.filter?[1]?.ToString();
-                switch (dummy)
+                switch (request.filter?[1]?.ToString())
                 {
                     case "-v":
                     case "-version":
@@ -78,8 +75,6 @@ namespace RalsaFen.Cli
             }
             using (var resp = hxSvc.SearchCall("Ho", "Search", spec, true, true))
             {
-                // The search criteria are not used again once the call has been made.
-                spec = null;
                 if (resp == null)
                     Util.Oops();
                 else
@@ -180,8 +175,7 @@ namespace RalsaFen.Cli
                                                 // Clearing _id makes the insert create a new history
                                                 // record instead of reusing the live document's id.
                                                 c._id = null;
-                                                InsertRequest logins = new InsertRequest(histcontainer, c);
-                                                hxSvc.Add(logins);
+                                                hxSvc.Add(new InsertRequest(histcontainer, c));
                                             }
                                             else Console.WriteLine(JsonHelper.FormatJson(ups));
                                         }
@@ -214,8 +208,7 @@ namespace RalsaFen.Cli
                                                 //create log
                                                 doc.originalid = c._id;
                                                 doc._id = null;
-                                                InsertRequest logins = new InsertRequest(histcontainer, doc);
-                                                hxSvc.Add(logins);
+                                                hxSvc.Add(new InsertRequest(histcontainer, doc));
                                             }
                                             else Console.WriteLine(JsonHelper.FormatJson(ups));
                                         }

@@ -8,9 +8,7 @@ namespace RalsaFen.Cli
         
         void Clone(dynamic c, string newtag)
         {
-            string str = "Cloning [{0}:{1}]:";
-            dynamic tag = c.tag;
-            Console.WriteLine(string.Format(str, tag, c.version));
+            Console.WriteLine(string.Format("Cloning [{0}:{1}]:", c.tag, c.version));
 
             if (string.IsNullOrEmpty(newtag))
             {
@@ -18,17 +16,14 @@ namespace RalsaFen.Cli
                 newtag = Console.ReadLine();
             }
             newtag = newtag.ToLower();
-            string str2 = "{0} saved as {1}";
             // Built before c.tag is overwritten, so the message names the source tag.
-            string str3 = string.Format(str2, c.tag, newtag);
+            string message = string.Format("{0} saved as {1}", c.tag, newtag);
 
             c.tag = newtag;
             // Clearing _id means Add stores a new record instead of overwriting the source record.
             c._id = null;
 
-            str2 = "Title:[{0}]";
-            str = str2;
-            Console.WriteLine(string.Format(str, c.title));
+            Console.WriteLine(string.Format("Title:[{0}]", c.title));
             string input = Console.ReadLine();
 
 
@@ -40,18 +35,14 @@ namespace RalsaFen.Cli
 
             
 
-            str2 = "Container:[{0}]";
-            str = str2;
-            Console.WriteLine(string.Format(str, c.container));
+            Console.WriteLine(string.Format("Container:[{0}]", c.container));
             input = Console.ReadLine();
             if (!string.IsNullOrEmpty(input))
             {
                 c.container = input;
             }
             
-            str2 = "Search tags:[{0}]";
-            str = str2;
-            Console.WriteLine(string.Format(str, c.searchtags));
+            Console.WriteLine(string.Format("Search tags:[{0}]", c.searchtags));
             input = Console.ReadLine();
             if (!string.IsNullOrEmpty(input))
             {
@@ -59,9 +50,7 @@ namespace RalsaFen.Cli
             }
 
 
-            str2 = "Short Summary:[{0}]";
-            str = str2;
-            Console.WriteLine(string.Format(str, c.resume));
+            Console.WriteLine(string.Format("Short Summary:[{0}]", c.resume));
             input = Console.ReadLine();
             if (!string.IsNullOrEmpty(input))
             {
@@ -79,7 +68,7 @@ namespace RalsaFen.Cli
             {
                 // When the tag already exists, the first match's _id is taken so Update replaces
                 // that record.
-                c._id = ((dynamic[])res.Results)[0]._id;
+                c._id = res.Results[0]._id;
                 r = this.hxSvc.Update(new UpdateRequest(container, c));
             }
             else
@@ -87,7 +76,7 @@ namespace RalsaFen.Cli
 
             // On failure nothing is printed.
             if (r.Success)
-                Console.WriteLine(str3);
+                Console.WriteLine(message);
 
 
         }

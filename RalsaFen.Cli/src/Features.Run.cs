@@ -36,7 +36,6 @@ namespace RalsaFen.Cli
 
             using (var searchResult = hxSvc.SearchCall("Br", "Features", request, true, true))
             {
-                request = null;
                 // A null result means the call itself produced nothing. This is handled apart from
                 // a result that reports failure.
                 if (searchResult == null)
@@ -180,7 +179,6 @@ namespace RalsaFen.Cli
                                     else
                                         Console.WriteLine(JsonHelper.FormatJson(response));
                                 }
-                                file = null;
                             }
                         }
                         break;

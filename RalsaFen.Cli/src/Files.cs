@@ -103,7 +103,7 @@ namespace RalsaFen.Cli
 			}
 
 			//limit the number of files to keep
-			if (ratainLimit > 0 && delete.ToLower().Equals("y") && i > 0 && ratainLimit > 0)
+			if (ratainLimit > 0 && delete.ToLower().Equals("y") && i > 0)
 			{
 
 				// This runs only when uploads are deleted and at least one file went up in this
@@ -140,8 +140,8 @@ namespace RalsaFen.Cli
 						var fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
 						Console.WriteLine($"File lenght {fileStream.Length}");
 						// The name follows the last directory separator of this machine.
-						int fileLenght = filePath.LastIndexOf(Path.DirectorySeparatorChar);
-						string fileName = filePath.Substring(fileLenght + 1);
+						int lastSeparator = filePath.LastIndexOf(Path.DirectorySeparatorChar);
+						string fileName = filePath.Substring(lastSeparator + 1);
 						fileStream.Position = 0;
 
 						var fileContent = new StreamContent(fileStream);

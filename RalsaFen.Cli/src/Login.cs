@@ -43,7 +43,7 @@ namespace RalsaFen.Cli
                     {
                         return new BasicResponse
                         {
-                            Success = string.IsNullOrEmpty(_config["HoxDbApiSecret"]) ? false : true,
+                            Success = !string.IsNullOrEmpty(_config["HoxDbApiSecret"]),
                             Result = _config["HoxDbApiSecret"]
                         };
                     }
@@ -65,13 +65,13 @@ namespace RalsaFen.Cli
                                     // order written by PerformLogin: the plain alias, then the
                                     // encrypted secret, startaction, startpage, mqttuser, mqttpwd
                                     // and symkey. A missing field throws here.
-                                    _config["HoxAlias"] = settingsdata.Split("|"[0])[0];
-                                    _config["HoxDbApiSecret"] = IwCript.Decrypt( settingsdata.Split("|"[0])[1]);
-                                    _config["startaction"] = IwCript.Decrypt(settingsdata.Split("|"[0])[2]);
-                                    _config["startpage"] = IwCript.Decrypt(settingsdata.Split("|"[0])[3]);
-                                    _config["mqttuser"] = IwCript.Decrypt(settingsdata.Split("|"[0])[4]);
-                                    _config["mqttpwd"] = IwCript.Decrypt(settingsdata.Split("|"[0])[5]);
-                                    _config["symkey"] = IwCript.Decrypt(settingsdata.Split("|"[0])[6]);
+                                    _config["HoxAlias"] = settingsdata.Split('|')[0];
+                                    _config["HoxDbApiSecret"] = IwCript.Decrypt( settingsdata.Split('|')[1]);
+                                    _config["startaction"] = IwCript.Decrypt(settingsdata.Split('|')[2]);
+                                    _config["startpage"] = IwCript.Decrypt(settingsdata.Split('|')[3]);
+                                    _config["mqttuser"] = IwCript.Decrypt(settingsdata.Split('|')[4]);
+                                    _config["mqttpwd"] = IwCript.Decrypt(settingsdata.Split('|')[5]);
+                                    _config["symkey"] = IwCript.Decrypt(settingsdata.Split('|')[6]);
                                     Console.WriteLine("Loged in with key file.");
                                     return new BasicResponse()
                                     {
@@ -165,22 +165,22 @@ namespace RalsaFen.Cli
                 nrequest.user = email;
                 nrequest.pwd = pwd;
 
-            var b = hxSvc.Run<dynamic>("Wi","Auth", nrequest, false, false);
-            if((bool)b.Success)
+            var auth = hxSvc.Run<dynamic>("Wi","Auth", nrequest, false, false);
+            if((bool)auth.Success)
             {
-                _config["HoxDbApiSecret"] = b.secret;
-                _config["HoxAlias"] = b.alias;
-                _config["startaction"] = b.startaction;
-                _config["startpage"] = b.startpage;
-                _config["mqttuser"] = b.mqttuser;
-                _config["mqttpwd"] = b.mqttpwd;
-                _config["symkey"] = b.symkey;
+                _config["HoxDbApiSecret"] = auth.secret;
+                _config["HoxAlias"] = auth.alias;
+                _config["startaction"] = auth.startaction;
+                _config["startpage"] = auth.startpage;
+                _config["mqttuser"] = auth.mqttuser;
+                _config["mqttpwd"] = auth.mqttpwd;
+                _config["symkey"] = auth.symkey;
                 if(persist)
                 {
                     // File.Create replaces any existing key file.
                     using (StreamWriter sw = new StreamWriter(File.Create(Path.Combine(BasePath, "settings.hx"))))
                     {
-                        var data = b.alias.ToString() + "|" + 
+                        var data = auth.alias.ToString() + "|" + 
                             IwCript.Encrypt(_config["HoxDbApiSecret"]) + "|" +
                             IwCript.Encrypt(_config["startaction"]) + "|" +
                             IwCript.Encrypt(_config["startpage"]) + "|" +
@@ -195,7 +195,7 @@ namespace RalsaFen.Cli
 
                 }
                 // On failure the service error is printed and false is returned.
-                Console.WriteLine(b.Error);
+                Console.WriteLine(auth.Error);
 
             }
             catch(Exception)

@@ -22,7 +22,6 @@ namespace RalsaFen.Cli
             // member and a null command throws.
             var result = ((Ho)hxSvc).Select(request.command.ToString());
             Console.WriteLine(JsonHelper.FormatJson(result));
-            result =null;
         }
 
         override internal SearchResult _search(dynamic request)

@@ -10,7 +10,7 @@ namespace RalsaFen.Cli
         {
             try
             {
-                webReq = WebRequest.Create($"{_config["WebAppUrl"]}/Pages/update/{_config["HoxAlias"]}/{tag}");
+                var webReq = WebRequest.Create($"{_config["WebAppUrl"]}/Pages/update/{_config["HoxAlias"]}/{tag}");
                 webReq.GetResponse().Dispose();
             }
             catch
@@ -22,7 +22,7 @@ namespace RalsaFen.Cli
         private void Clone(dynamic c, string newtag)
         {
 
-            Console.WriteLine(string.Format("Cloning [{0}:{1}]:", (object)c.tag, (object)c.version));
+            Console.WriteLine(string.Format("Cloning [{0}:{1}]:", c.tag, c.version));
             if (string.IsNullOrEmpty(newtag))
             {
                 Console.WriteLine("New tag:");
@@ -30,23 +30,23 @@ namespace RalsaFen.Cli
             }
             // The tag is lowercased before saving, so "News" and "news" map to the same entry.
             newtag = newtag.ToLower();
-            var msg = string.Format("{0} saved as {1}", (object)c.tag, newtag);
+            var msg = string.Format("{0} saved as {1}", c.tag, newtag);
             c.tag = newtag;
             c._id = null;
-            Console.WriteLine(string.Format("Title:[{0}]", (object)c.title));
+            Console.WriteLine(string.Format("Title:[{0}]", c.title));
             // An empty line keeps the value shown in brackets; only typed text replaces it.
             var r = Console.ReadLine();
             if (!string.IsNullOrEmpty(r))
                 c.title = r;
-            Console.WriteLine(string.Format("Container:[{0}]", (object)c.container));
+            Console.WriteLine(string.Format("Container:[{0}]", c.container));
             r = Console.ReadLine();
             if (!string.IsNullOrEmpty(r))
                 c.container = r;
-            Console.WriteLine(string.Format("Search tags:[{0}]", (object)c.searchtags));
+            Console.WriteLine(string.Format("Search tags:[{0}]", c.searchtags));
             r = Console.ReadLine();
             if (!string.IsNullOrEmpty(r))
                 c.searchtags = r;
-            Console.WriteLine(string.Format("Short Summary:[{0}]", (object)c.resume));
+            Console.WriteLine(string.Format("Short Summary:[{0}]", c.resume));
             r = Console.ReadLine();
             if (!string.IsNullOrEmpty(r))
                 c.resume = r;

@@ -55,8 +55,7 @@ namespace RalsaFen.Cli
             }
 
             // DEFAULT SEARCH CALL
-            result = hxSvc.SearchCall("Ho", "Search", (object)query, true, true);
-            query = null;
+            result = hxSvc.SearchCall("Ho", "Search", query, true, true);
 
             // A null result means the call itself failed, as opposed to an unsuccessful result,
             // which is printed in full.
@@ -69,7 +68,6 @@ namespace RalsaFen.Cli
             if (!result.Success)
             {
                 Console.WriteLine(JsonHelper.FormatJson(result));
-                result = null;
                 return;
             }
 
@@ -117,8 +115,7 @@ namespace RalsaFen.Cli
                             // record's _id so the update overwrites the live feature rather than a
                             // history row. Only the first match is used.
                             fl._id = found.Results[0]._id;
-                            IHo saveSvc = hxSvc;
-                            var resultUpdate = saveSvc.Update(new UpdateRequest(container, fl));
+                            var resultUpdate = hxSvc.Update(new UpdateRequest(container, fl));
                             if(resultUpdate.Success)
                             {
                                 UpdateShiCache(fl.tag.ToString());
@@ -169,8 +166,7 @@ namespace RalsaFen.Cli
                             fl.js =js;
                             fl.css = css;
 
-                            IHo saveSvc = hxSvc;
-                            var resultUpdate = saveSvc.Update(new UpdateRequest(container, fl));
+                            var resultUpdate = hxSvc.Update(new UpdateRequest(container, fl));
                             if(resultUpdate.Success)
                             {
                                 Console.WriteLine($"App {fl.tag} successfully pushed.");
@@ -208,8 +204,8 @@ namespace RalsaFen.Cli
                             // The version comes from the fetched record, not the edited file, so a
                             // version typed into the JSON is replaced.
                             feature.version = NextVersion(fl.version);
-                            var testResultUpdate = hxSvc.Update(new UpdateRequest(container, feature));
-                            if(testResultUpdate.Success)
+                            var resultUpdate = hxSvc.Update(new UpdateRequest(container, feature));
+                            if(resultUpdate.Success)
                             {
                                 Console.WriteLine($"App {fl.tag} successfully pushed.");
                                 
@@ -220,7 +216,7 @@ namespace RalsaFen.Cli
                             }
                             else
                             {
-                                Console.WriteLine(JsonHelper.FormatJson(testResultUpdate));
+                                Console.WriteLine(JsonHelper.FormatJson(resultUpdate));
                             }
                         }
                     }
@@ -235,14 +231,14 @@ namespace RalsaFen.Cli
                         // Casting to double normalises the dynamic version value before it is
                         // sent.
                         fl.version = (Double)fl.version;
-                        var test=hxSvc.BasicCall("Br", "DeployFeature", new UpdateRequest(container, fl), true, true);
-                        if(test.Success)
+                        var resultDeploy=hxSvc.BasicCall("Br", "DeployFeature", new UpdateRequest(container, fl), true, true);
+                        if(resultDeploy.Success)
                         {
                             Console.WriteLine($"App {fl.tag} version {fl.version} successfully deployed. Please wait for our email confirming it's availability on RalsaFen marketplace.");
                         }
                         else
                         {
-                            Console.WriteLine(JsonHelper.FormatJson(test));
+                            Console.WriteLine(JsonHelper.FormatJson(resultDeploy));
                         }
                     }
 
@@ -254,14 +250,14 @@ namespace RalsaFen.Cli
                     {
                         // Deletion matches on _id, so only the exact versions found by the search
                         // are removed.
-                        var resultinsert= hxSvc.Delete(new SearchRequest(container, new 
+                        var resultDelete= hxSvc.Delete(new SearchRequest(container, new 
                         {
                             _id         = fl._id
                         }, false, 10000, null));
-                    if(resultinsert.Success)
+                    if(resultDelete.Success)
                         Console.WriteLine($"{fl._id} has been deleted. ");
                     else
-                        Console.WriteLine(resultinsert.Error);
+                        Console.WriteLine(resultDelete.Error);
                     }
                     break;
 
@@ -270,8 +266,6 @@ namespace RalsaFen.Cli
                     Console.WriteLine(JsonHelper.FormatJson(result));
                     break;
             }
-
-            result = null;
         }
 
         /// <summary>

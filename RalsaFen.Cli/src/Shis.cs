@@ -9,7 +9,6 @@ using System.Net;
 
 namespace RalsaFen.Cli {
   public partial class Shis : BaseCmd, ICmd {
-    private static WebRequest webReq;
     /// <summary>
     /// Container names: current entries here, the history log in histcontainer.
     /// </summary>

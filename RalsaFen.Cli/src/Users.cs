@@ -49,7 +49,6 @@ namespace RalsaFen.Cli
                         }
                         else
                             Console.WriteLine(JsonHelper.FormatJson(result));
-                        result = null;
                     }
                     else
                         Util.Oops();
@@ -69,7 +68,6 @@ namespace RalsaFen.Cli
                     if (hxResult.Success)
                         Console.WriteLine("New user created with success!");
                     else Console.WriteLine(JsonHelper.FormatJson(hxResult));
-                    hxResult = null;
                     break;
             }
         }
