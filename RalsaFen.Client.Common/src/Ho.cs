@@ -66,24 +66,22 @@ namespace RalsaFen.Client.Common
 
         public BasicResponse BasicCall(string exchange, string queue, object request, bool checkStorage=true, bool checkSecret=true) 
         {
-            return Run<BasicResponse>(exchange, queue, (dynamic)request, checkStorage, checkSecret);
+            return Run<BasicResponse>(exchange, queue, request, checkStorage, checkSecret);
         }
 
         public SearchResult SearchCall(string exchange, string queue, object request, bool checkStorage=true, bool checkSecret=true)
         {
-            return Run<SearchResult>(exchange, queue, (dynamic)request, checkStorage, checkSecret);
+            return Run<SearchResult>(exchange, queue, request, checkStorage, checkSecret);
         }
 
         public AuthResponse AuthCall(string exchange, string queue, object request, bool checkStorage=true, bool checkSecret=true)
         {
-            return Run<AuthResponse>(exchange, queue, (dynamic)request, checkStorage, checkSecret);
+            return Run<AuthResponse>(exchange, queue, request, checkStorage, checkSecret);
         }
 
         public T Run<T>(string exchange, string queue, object request, bool checkStorage=true, bool checkSecret=true)
         {
-            // The dynamic cast defers svc.Run overload choice to runtime, using the request's
-            // actual type. This relies on Microsoft.CSharp.
-            return svc.Run<T>(exchange, queue, (dynamic)request, checkStorage, checkSecret);
+            return svc.Run<T>(exchange, queue, request, checkStorage, checkSecret);
         }
     }
 }

@@ -10,7 +10,6 @@ namespace RalsaFen.Client.Common
     {
         public HoAction(IFactory fac) : base(fac) { }
         public HoAction(IFactory fac, StorageType storage) : base(fac, storage) { }
-        #region M1
         /// <summary>
         /// Adds the specified document.
         /// </summary>
@@ -98,6 +97,5 @@ namespace RalsaFen.Client.Common
                 body = document
             });
         }
-        #endregion
     }
 }

@@ -35,10 +35,7 @@ namespace RalsaFen.Client.Common
 
         // The dynamic argument makes this call bind at runtime, and the result is converted to
         // AuthResponse only then.
-        AuthResponse response = 
-          svc.AuthCall("Wi", "Login", request);
-
-        return response;
+        return svc.AuthCall("Wi", "Login", request);
 
       } 
       else 
@@ -61,10 +58,9 @@ namespace RalsaFen.Client.Common
     {
       if(request.user != null && request.pwd != null) {
 
-        // The cast gives args the static type object rather than dynamic.
         var parm = new {
           alg = pk, // Basic encryption allowed.
-          args = (object)request
+          args = request
         };
 
         return svc.AuthCall("Wi", "LoginPro", parm, true, true);
@@ -82,7 +78,7 @@ namespace RalsaFen.Client.Common
 
         var args = new {
             alias = alias,
-            request = (object)request,
+            request = request,
             role = role
         };
 

@@ -41,7 +41,7 @@ namespace RalsaFen.Client.Common
                 Service?.Dispose();
                 Service = new HttpClient();
             }
-            return (IHoServerConnector)this;
+            return this;
         }
 
 

@@ -50,7 +50,7 @@ namespace RalsaFen.Client
              
             // Reset is handed this factory's config, so a secret override also applies here. An
             // empty url is passed through unchanged.
-            return this.Client.Reset(storage, config, url) as IHoServerConnector;
+            return this.Client.Reset(storage, config, url);
             
         }
 

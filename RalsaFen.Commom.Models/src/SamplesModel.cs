@@ -157,16 +157,12 @@ namespace RalsaFen.Commom.Models
 
             if (validparam)
             {
-				//1
 				edp.sample = JsonConvert.DeserializeObject("{}");
 
-				//2
 				edp.sample.field = "value";
 
-				//3
 				edp.sample.field2 = "value2";
 
-				//4
 				edp.sample.fieldn = "valuen";
 			}
 
