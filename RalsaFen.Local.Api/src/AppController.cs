@@ -129,13 +129,13 @@ namespace RalsaFen.Local.Api.Controllers
       {
         return new AuthResponse { Success = false, Error = "Invalid request." };
       }
-      var form = svc.AuthCall("Wi", "LoginFromAlias", new
+      var auth = svc.AuthCall("Wi", "LoginFromAlias", new
         { alias = RouteData.Values["alias"]?.ToString(), request, role = "pwi" }, false, false);
       try
       {
-        if (form.Success)
+        if (auth.Success)
         {
-          var principal = GetPrincipal(form.Token);
+          var principal = GetPrincipal(auth.Token);
           if (principal == null)
           {
             return new AuthResponse { Success = false, Error = "Invalid auth token, please try again." };
@@ -143,11 +143,11 @@ namespace RalsaFen.Local.Api.Controllers
           var identity = new ClaimsIdentity(principal.Claims, "password");
           await HttpContext.SignInAsync("Cookies", new ClaimsPrincipal(identity),
             new AuthenticationProperties { ExpiresUtc = DateTime.Now.AddMinutes(1440) });
-          form.Result = "/App/" + tag;
+          auth.Result = "/App/" + tag;
         }
-        return form;
+        return auth;
       }
-      finally { form = null; }
+      finally { auth = null; }
     }
 
     [AllowAnonymous]
@@ -275,7 +275,7 @@ namespace RalsaFen.Local.Api.Controllers
           {
             success = true,
             form = r[0],
-            data = (dynamic[])svc.Search(new RalsaFen.Client.Common.SearchRequest(r[0].container.ToString(), GetSecretKey(), filter)).Results
+            data = svc.Search(new RalsaFen.Client.Common.SearchRequest(r[0].container.ToString(), GetSecretKey(), filter)).Results
           });
         }
 
@@ -305,17 +305,17 @@ namespace RalsaFen.Local.Api.Controllers
         parameters = new { };
       }
 
-      var form = svc.Search(new SearchRequest(container: container, secretkey: GetSecretKey(),
+      var found = svc.Search(new SearchRequest(container: container, secretkey: GetSecretKey(),
         document: parameters));
       try
       {
-        if (form.Success)
+        if (found.Success)
         {
-          return Json(((dynamic[])form.Results));
+          return Json(found.Results);
         }
         return null;
       }
-      finally { form = null; }
+      finally { found = null; }
 
     }
 
@@ -332,7 +332,7 @@ namespace RalsaFen.Local.Api.Controllers
         if (form.Success)
         {
           EncriptPwd(request);
-          var res = svc.Add(new InsertRequest(((dynamic[])form.Results)[0].container.ToString(), request, GetSecretKey()));
+          var res = svc.Add(new InsertRequest(form.Results[0].container.ToString(), request, GetSecretKey()));
           if (res.Success)
           {
             res.Message = "Register inserted with success.";
@@ -362,7 +362,7 @@ namespace RalsaFen.Local.Api.Controllers
         if (form.Success)
         {
           EncriptPwd(request);
-          var res = svc.Update(new UpdateRequest(((dynamic[])form.Results)[0].container.ToString(), request, GetSecretKey(), false));
+          var res = svc.Update(new UpdateRequest(form.Results[0].container.ToString(), request, GetSecretKey(), false));
           if (res.Success)
           {
             res.Message = "Register updated with success.";
@@ -391,7 +391,7 @@ namespace RalsaFen.Local.Api.Controllers
       {
         if (form.Success)
         {
-          return Json(svc.Delete(new SearchRequest(((dynamic[])form.Results)[0].container.ToString(),
+          return Json(svc.Delete(new SearchRequest(form.Results[0].container.ToString(),
             GetSecretKey(), new { id })));
         }
         return Json(form);

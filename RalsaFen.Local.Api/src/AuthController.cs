@@ -78,7 +78,7 @@ namespace RalsaFen.Local.Api.Controllers
                 {
                     // Only the first match for the code is used; a successful search is taken to
                     // have at least one result.
-                    dynamic cust = ((object[])customer.Results)[0];
+                    dynamic cust = customer.Results[0];
                     // Enabled accounts go to the login view, so no link is resent and no second
                     // activation runs.
                     if ((bool)cust.enabled)
@@ -104,7 +104,7 @@ namespace RalsaFen.Local.Api.Controllers
             {
                 if (customer.Success)
                 {
-                    dynamic cust = ((object[])customer.Results)[0];
+                    dynamic cust = customer.Results[0];
                     if ((bool)cust.enabled)
                     {
                         ViewData["message"] = "Account already activated. Please login.";
@@ -112,8 +112,8 @@ namespace RalsaFen.Local.Api.Controllers
                     }
                     // Any result without a true Success falls through to the failure message
                     // below.
-                    dynamic request = svc.BasicCall("Wi", "ActivateAccWithPack", cust);
-                    if ((bool)request.Success) {
+                    dynamic activated = svc.BasicCall("Wi", "ActivateAccWithPack", cust);
+                    if ((bool)activated.Success) {
                         return Redirect(string.Format("https://{0}.portal.example/{1}/{2}", cust.alias.ToString(), cust.startpage.ToString(), cust.startaction.ToString() ));
                     }
                 }

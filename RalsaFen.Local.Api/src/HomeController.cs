@@ -60,7 +60,7 @@ namespace RalsaFen.Local.Api.Controllers
             }
 
             // The folder for the alias is created before the file is stored into "alias/fileName".
-            await CreatePrivateFtpDir(((dynamic)customerResult.Results[0]).alias.ToString());
+            await CreatePrivateFtpDir(customerResult.Results[0].alias.ToString());
 
             // Only the last path segment of the client-supplied name is kept, so a name like
             // "a/b\c.png" becomes "c.png". An empty result rejects the upload before any bytes are
@@ -71,7 +71,7 @@ namespace RalsaFen.Local.Api.Controllers
                 return Ok(new BasicResponse { Error = "Invalid request" });
             }
 
-            string alias = ((dynamic)customerResult.Results[0]).alias.ToString();
+            string alias = customerResult.Results[0].alias.ToString();
             string fileUri = alias + "/" + fileName;
             
             // The check is exclusive at both ends, so a file of exactly 5000000 bytes is refused.

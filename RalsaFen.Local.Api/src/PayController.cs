@@ -126,11 +126,10 @@ namespace RalsaFen.Local.Api.Controllers
                     var stripeToken = (form["stripeToken"].ToString()).Replace("\r\n", String.Empty);
 
                     // A zero or negative amount or a missing token skips the charging call
-                    // entirely. Despite the name, this flag only says whether a charge is
-                    // attempted, not whether it worked.
-                    var chargeSuccessful = amountInCents > 0 && !String.IsNullOrEmpty(stripeToken);
+                    // entirely.
+                    var chargeAttempted = amountInCents > 0 && !String.IsNullOrEmpty(stripeToken);
 
-                    if (chargeSuccessful)
+                    if (chargeAttempted)
                     {
                         // charge the customer
                         var r = svc.BasicCall("Wi", "ChargeStripe", new {
@@ -177,9 +176,9 @@ namespace RalsaFen.Local.Api.Controllers
                     var amountInCents = Convert.ToInt32(order.amount);
                     var stripeToken = (form["stripeToken"].ToString()).Replace("\r\n", String.Empty);
 
-                    var subscriptionSuccessful = amountInCents > 0 && !String.IsNullOrEmpty(stripeToken);
+                    var subscriptionAttempted = amountInCents > 0 && !String.IsNullOrEmpty(stripeToken);
 
-                    if (subscriptionSuccessful)
+                    if (subscriptionAttempted)
                     {
                         // charge the customer
                         var r = svc.BasicCall("Wi", "ChargeStripe", new
@@ -245,11 +244,11 @@ namespace RalsaFen.Local.Api.Controllers
                     // The order is saved before the logo and _id are added, so those two fields
                     // are not part of the stored record. The returned id is what the confirm
                     // routes later look up as _id.
-                    var x = svc.Add(new InsertRequest
+                    var saved = svc.Add(new InsertRequest
                         ("hxorders", ret, r.Results[0].secret.ToString()));
 
                     ret.logo = r.Results[0].StripeLogo ?? "/images/icon.png";
-                    ret._id = x.Result;
+                    ret._id = saved.Result;
                 }
                 else
                 {

@@ -390,7 +390,7 @@ namespace RalsaFen.Local.Api.Controllers
                     container: "hoxshi",
                     secretkey: GetSecretKey(),
                     document: new { featured = true, app = "wi" }));
-                ret.Results = ret.Results.Join(tags, CT => CT.tag.ToString(), ST => ST.ToString(), (CT, ST) => CT)?.ToArray();
+                ret.Results = ret.Results.Join(tags, shi => shi.tag.ToString(), app => app.ToString(), (shi, app) => shi)?.ToArray();
                 return Json(ret);
             }
             return Json(new { Success = false, Error = "Access denied." });

@@ -90,7 +90,7 @@ namespace RalsaFen.Local.Api.Controllers
 
         internal object Load(string container)
         {
-            return (object[])svc.Search(new SearchRequest(container, GetSecretKey())).Results;
+            return svc.Search(new SearchRequest(container, GetSecretKey())).Results;
         }
 
         internal SearchResult GetCustomerAccountDetails()
@@ -224,7 +224,7 @@ namespace RalsaFen.Local.Api.Controllers
                             // again on the next request.
                             if (result != null && result.Success)
                             {
-                                dynamic row = ((object[])result.Results)[0];
+                                dynamic row = result.Results[0];
                                 form.Html = GetHtmlCssJsCombined(row.css?.ToString(), row.html?.ToString(), row.js?.ToString());
                                 System.IO.File.WriteAllText(cachePath, Newtonsoft.Json.JsonConvert.SerializeObject(form));
                             }
@@ -293,10 +293,8 @@ namespace RalsaFen.Local.Api.Controllers
 
                 (await request.GetResponseAsync()).Dispose();
             }
-            catch (WebException ex)
+            catch (WebException)
             {
-                FtpWebResponse response = (FtpWebResponse)ex.Response;
-                string errorMessage = response?.StatusDescription;
             }
         }
     }

@@ -95,8 +95,8 @@ namespace RalsaFen.Local.Api.Controllers
         {
             try
             {
-                var container = RouteData.Values["alias"]?.ToString() == null || (object)null == request;
-                if (container || string.IsNullOrEmpty(tag))
+                var invalid = RouteData.Values["alias"]?.ToString() == null || request == null;
+                if (invalid || string.IsNullOrEmpty(tag))
                 {
                     return Json(new { success = false, message = "Invalid request" });
                 }
@@ -128,8 +128,8 @@ namespace RalsaFen.Local.Api.Controllers
         {
             try
             {
-                var container = RouteData.Values["alias"]?.ToString() == null || (object)null == request;
-                if (container || string.IsNullOrEmpty(tag))
+                var invalid = RouteData.Values["alias"]?.ToString() == null || request == null;
+                if (invalid || string.IsNullOrEmpty(tag))
                 {
                     return Json(new { success = false, message = "Invalid request" });
                 }
@@ -193,8 +193,8 @@ namespace RalsaFen.Local.Api.Controllers
         {
             try
             {
-                var container = RouteData.Values["alias"]?.ToString() == null || ((object)null == request);
-                if (container || request.container == null)
+                var invalid = RouteData.Values["alias"]?.ToString() == null || request == null;
+                if (invalid || request.container == null)
                 {
                     return new { success = false, message = "Invalid request" };
                 }
@@ -215,8 +215,8 @@ namespace RalsaFen.Local.Api.Controllers
         {
             try
             {
-                var container = alias == null || ((object)null == request);
-                if (container || request.container == null)
+                var invalid = alias == null || request == null;
+                if (invalid || request.container == null)
                 {
                     return new { success = false, message = "Invalid request" };
                 }
