@@ -125,15 +125,13 @@ namespace RalsaFen.DB.Models
         }
 
         /// <summary>
-        /// limit and orderby are assigned to themselves here, so they keep their defaults: null.
+        /// limit and orderby keep their defaults: null.
         /// </summary>
         public SearchRequest(string container, string secretkey)
         {
             
                 this.container = container;
             this.document = JsonConvert.DeserializeObject("{}");
-            this.limit = limit;
-            this.orderby = orderby;
             this.secretkey = secretkey;
         }
     }
