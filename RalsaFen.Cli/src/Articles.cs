@@ -80,18 +80,18 @@ namespace RalsaFen.Cli
                     switch (request.command.ToString())
                     {
                         case "log":
-                            Util.ChangeColor(Colours.y);
+                            Util.ChangeColor(Colours.Yellow);
                             Console.WriteLine("{0,-30} {1, -10} {2, -40}", "Tag", "Date", "Title");
-                            Util.ChangeColor(Colours.w);
+                            Util.ChangeColor(Colours.White);
                             foreach (dynamic item in res.Results)
                             {
                                 Console.WriteLine("{0,-30} {1, -10} {2, -40}", item.tag, item.hCreationDate, item.title);
                             }
                             break;
                         case "show":
-                            Util.ChangeColor(Colours.y);
+                            Util.ChangeColor(Colours.Yellow);
                             Console.WriteLine("{0,-30} {1, -10} {2, -40}", "Tag", "Approved", "Title");
-                            Util.ChangeColor(Colours.w);
+                            Util.ChangeColor(Colours.White);
                             foreach (dynamic item in res.Results)
                             {
                                 Console.WriteLine("{0,-30} {1, -10} {2, -40}", item.tag, item.approved, item.title);

@@ -31,20 +31,20 @@ namespace RalsaFen.Cli
 
         internal override void _run(dynamic request)
         {
-            dynamic d = JsonConvert.DeserializeObject("{}");
-            d.document = JsonConvert.DeserializeObject("{}");
+            dynamic query = JsonConvert.DeserializeObject("{}");
+            query.document = JsonConvert.DeserializeObject("{}");
             // "log" and "revert" read from the history container, so the search for them returns
             // past versions rather than live customers.
-            d.container = request.command.ToString() == "log" || request.command.ToString() == "revert" ? histcontainer : container;
+            query.container = request.command.ToString() == "log" || request.command.ToString() == "revert" ? histcontainer : container;
             // For "update" the filter is not applied to the customer search; it is reused later
             // against each customer's own container, so every customer is considered.
             if (request.filter != null && request.command.ToString() != "update")
-                d.document = request.filter;
+                query.document = request.filter;
             // Any id other than "all" narrows the search to that single document id, added on top
             // of any filter.
             if (request.id != "all")
-                d.document._id = request.id;
-            SearchResult sr = hxSvc.SearchCall("Ho", "Search", d);
+                query.document._id = request.id;
+            SearchResult sr = hxSvc.SearchCall("Ho", "Search", query);
             if (sr != null)
             {
                 if (sr.Success)
@@ -52,9 +52,9 @@ namespace RalsaFen.Cli
                     switch (request.command.ToString())
                     {
                         case "show":
-                            Util.ChangeColor(Colours.y);
+                            Util.ChangeColor(Colours.Yellow);
                             Console.WriteLine("{0,-40} {1, -10} {2, -30} {3, -30}", "Email", "Enabled", "Alias", "StartPg");
-                            Util.ChangeColor(Colours.w);
+                            Util.ChangeColor(Colours.White);
                             foreach (var item in sr.Results)
                             {
                                 Console.WriteLine("{0,-40} {1, -10} {2, -30} {3, -30}", item.email, item.enabled, item.alias, item.startaction + "/" + item.startpage);
@@ -70,31 +70,31 @@ namespace RalsaFen.Cli
                                 {
                                     try
                                     {
-                                        dynamic bk = JsonConvert.DeserializeObject("{}");
-                                        bk.document = JsonConvert.DeserializeObject("{}");
-                                        bk.container = request.container.ToString();
+                                        dynamic customerQuery = JsonConvert.DeserializeObject("{}");
+                                        customerQuery.document = JsonConvert.DeserializeObject("{}");
+                                        customerQuery.container = request.container.ToString();
                                         // The customer's own secret is sent with the request, so
                                         // this search and the updates below run against that
                                         // customer's data rather than the shared store.
-                                        bk.secretkey = item.secret;
+                                        customerQuery.secretkey = item.secret;
                                         if (request.filter != null)
-                                            bk.document = request.filter;
+                                            customerQuery.document = request.filter;
 
-                                        SearchResult r = hxSvc.SearchCall("Ho", "Search", bk);
-                                        foreach (var po in r.Results)
+                                        SearchResult r = hxSvc.SearchCall("Ho", "Search", customerQuery);
+                                        foreach (var doc in r.Results)
                                         {
                                             // The field name and value come straight from the
                                             // request, and the value is always written as a
                                             // string.
-                                            po[request.field.ToString()] = request.value.ToString();
-                                            UpdateRequest update = new UpdateRequest(container: request.container.ToString(), document: po, secretkey: item.secret.ToString());
-                                            var bas = hxSvc.Update(update);
-                                            if (bas.Success)
+                                            doc[request.field.ToString()] = request.value.ToString();
+                                            UpdateRequest update = new UpdateRequest(container: request.container.ToString(), document: doc, secretkey: item.secret.ToString());
+                                            var updated = hxSvc.Update(update);
+                                            if (updated.Success)
                                             {
                                                 Console.WriteLine("Customer {0} had the field {1} into the container {2} successfully updated to {3}.", item.email, request.field.ToString(), request.container.ToString(), request.value.ToString());
                                             }
                                             else
-                                                Console.WriteLine(JsonHelper.FormatJson(bas));
+                                                Console.WriteLine(JsonHelper.FormatJson(updated));
                                         }
 
 
@@ -122,8 +122,8 @@ namespace RalsaFen.Cli
                                     // editing, including any _id left in it.
                                     dynamic update = JsonConvert.DeserializeObject(System.IO.File.ReadAllText(System.IO.Path.Combine(BasePath, $"{cust.tag}.json")));
                                     UpdateRequest ur = new UpdateRequest(container, update);
-                                    var _br = hxSvc.Update(ur);
-                                    if (_br.Success)
+                                    var updated = hxSvc.Update(ur);
+                                    if (updated.Success)
                                     {
                                         Console.WriteLine($"Customer {cust.tag} successfully pushed.");
                                         // Logged only after a successful push; originalid links
@@ -133,7 +133,7 @@ namespace RalsaFen.Cli
                                         hxSvc.Add(new InsertRequest(histcontainer, update));
                                     }
                                     else
-                                        Console.WriteLine(JsonHelper.FormatJson(_br));
+                                        Console.WriteLine(JsonHelper.FormatJson(updated));
                                 }
                             }
                             break;
@@ -173,13 +173,13 @@ namespace RalsaFen.Cli
                                     // search succeeds; the history version then overwrites the
                                     // first match under its id.
                                     hist._id = found.Results[0]._id;
-                                    var _br = hxSvc.Update(new UpdateRequest(container, hist));
-                                    if (_br.Success)
+                                    var updated = hxSvc.Update(new UpdateRequest(container, hist));
+                                    if (updated.Success)
                                     {
                                         Console.WriteLine("{0} reverted to version {1}", hist.tag, hist.version);
                                     }
                                     else
-                                        Console.WriteLine(_br);
+                                        Console.WriteLine(updated);
                                 }
                             }
                             break;

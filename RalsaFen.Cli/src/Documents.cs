@@ -85,10 +85,10 @@ namespace RalsaFen.Cli
                         {
                             case "log":
                                 {
-                                    Util.ChangeColor(Colours.y);
+                                    Util.ChangeColor(Colours.Yellow);
 
                                     Console.WriteLine("{0,-30} {1, -10} {2, -40}", "Tag", "Date", "Title");
-                                    Util.ChangeColor(Colours.w);
+                                    Util.ChangeColor(Colours.White);
                                     foreach (dynamic doc in resp.Results)
                                     {
                                         Console.WriteLine("{0,-30} {1, -10} {2, -40}", doc.tag, doc.hCreationDate, doc.title);
@@ -97,9 +97,9 @@ namespace RalsaFen.Cli
                                 break;
                             case "show":
                                 {
-                                    Util.ChangeColor(Colours.y);
+                                    Util.ChangeColor(Colours.Yellow);
                                     Console.WriteLine("{0,-30} {1, -10} {2, -40}", "Tag", "Approved", "Title");
-                                    Util.ChangeColor(Colours.w);
+                                    Util.ChangeColor(Colours.White);
                                     foreach (dynamic doc in resp.Results)
                                     {
                                         Console.WriteLine("{0,-30} {1, -10} {2, -40}", doc.tag, doc.approved, doc.title);
@@ -121,20 +121,20 @@ namespace RalsaFen.Cli
                                 break;
                             case "revert":
                                 {
-                                    foreach (dynamic ie in resp.Results)
+                                    foreach (dynamic hist in resp.Results)
                                     {
-                                        SearchResult ckr = hxSvc.Search(new SearchRequest(container, new { tag = ie.tag }));
-                                        if (ckr.Success)
+                                        SearchResult found = hxSvc.Search(new SearchRequest(container, new { tag = hist.tag }));
+                                        if (found.Success)
                                         {
                                             // A history entry carries its own _id. It takes the
                                             // _id of the live document with the same tag so that
                                             // the update overwrites the live document. Only the
                                             // first match is used.
-                                            ie._id = ckr.Results[0]._id;
-                                            UpdateRequest update = new UpdateRequest(container, ie);
+                                            hist._id = found.Results[0]._id;
+                                            UpdateRequest update = new UpdateRequest(container, hist);
                                             BasicResponse upd = hxSvc.Update(update);
                                             if (upd.Success)
-                                                Console.WriteLine(string.Format("{0} reverted to version {1}", ie.tag, ie.version));
+                                                Console.WriteLine(string.Format("{0} reverted to version {1}", hist.tag, hist.version));
                                             else
                                                 Console.WriteLine(upd);
                                         }

@@ -56,9 +56,9 @@ namespace RalsaFen.Cli
                         return;
 
                     case "log":
-                        Util.ChangeColor(Colours.y);
+                        Util.ChangeColor(Colours.Yellow);
                         Console.WriteLine("{0,-25} {1, -10} {2,-32} {3,-8} {4,-30}", "Tag", "Version", "Resume", "Price", "Date");
-                        Util.ChangeColor(Colours.w);
+                        Util.ChangeColor(Colours.White);
                         foreach (var result in searchResult.Results)
                         {
                             Console.WriteLine("{0,-25} {1, -10} {2,-32} {3,-8} {4,-30}", result.tag, result.version, result.resume, result.price, result.hCreationDate);
@@ -66,9 +66,9 @@ namespace RalsaFen.Cli
                         break;
 
                     case "show":
-                        Util.ChangeColor(Colours.y);
+                        Util.ChangeColor(Colours.Yellow);
                         Console.WriteLine("{0,-25} {1, -10} {2,-32} {3,-8} {4,-8} {5,-30}", "Tag", "Version", "Resume", "Price", "Area", "Category");
-                        Util.ChangeColor(Colours.w);
+                        Util.ChangeColor(Colours.White);
                         foreach (var result in searchResult.Results)
                         {
                             Console.WriteLine("{0,-25} {1, -10} {2,-32} {3,-8} {4,-8} {5,-30}", result.tag, result.version, result.resume, result.price, result.area, result.category);

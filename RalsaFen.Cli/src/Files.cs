@@ -207,25 +207,25 @@ namespace RalsaFen.Cli
 			{
 				// Destination paths come from replacing the source prefix in the string, which is
 				// why both roots get a trailing separator first.
-				var dired = new DirectoryInfo(dir.Replace(sourcePath, destPath));
-				if (!dired.Exists)
-					dired.Create();
+				var destDir = new DirectoryInfo(dir.Replace(sourcePath, destPath));
+				if (!destDir.Exists)
+					destDir.Create();
 
-				foreach (string dirx in Directory.GetDirectories(dir))
+				foreach (string subdir in Directory.GetDirectories(dir))
 				{
-					var direx = new DirectoryInfo(dirx.Replace(sourcePath, destPath));
-					if (!direx.Exists)
-						direx.Create();
+					var destSubdir = new DirectoryInfo(subdir.Replace(sourcePath, destPath));
+					if (!destSubdir.Exists)
+						destSubdir.Create();
 
 					// The destination directory is created even for ".git" paths, but nothing
 					// inside them is copied.
-					if (!dirx.Contains(".git"))
+					if (!subdir.Contains(".git"))
 					{
-						BackupNewFiles(dirx, sourcePath, destPath, ref count, ref countCopy);
+						BackupNewFiles(subdir, sourcePath, destPath, ref count, ref countCopy);
 					}
 					else
 					{
-						Console.WriteLine("Ignoring " + dirx);
+						Console.WriteLine("Ignoring " + subdir);
 					}
 
 				}
@@ -255,29 +255,29 @@ namespace RalsaFen.Cli
 		{
 			try
 			{
-				var d2 = new DirectoryInfo(dir.Replace(sourcePath, destPath));
+				var destDir = new DirectoryInfo(dir.Replace(sourcePath, destPath));
 				if (!(new DirectoryInfo(dir).Exists))
 				{
 					// Only files directly in the removed directory are counted, not those in its
 					// subdirectories.
-					countDel += d2.GetFiles().Length;
-					d2.Delete(true);
+					countDel += destDir.GetFiles().Length;
+					destDir.Delete(true);
 					return;
 				}
 
-				foreach (string dirx in Directory.GetDirectories(dir.Replace(sourcePath, destPath)))
+				foreach (string destSubdir in Directory.GetDirectories(dir.Replace(sourcePath, destPath)))
 				{
-					var direx = new DirectoryInfo(dirx);
+					var destSubdirInfo = new DirectoryInfo(destSubdir);
 
-					if (!(new DirectoryInfo(dirx.Replace(destPath, sourcePath)).Exists))
+					if (!(new DirectoryInfo(destSubdir.Replace(destPath, sourcePath)).Exists))
 					{
-						countDel += direx.GetFiles().Length;
-						direx.Delete(true);
+						countDel += destSubdirInfo.GetFiles().Length;
+						destSubdirInfo.Delete(true);
 					}
 					else
 					{
 						// The recursive call receives a destination path, not a source path.
-						DeleteDeletedFiles(dirx, sourcePath, destPath, ref countDel);
+						DeleteDeletedFiles(destSubdir, sourcePath, destPath, ref countDel);
 					}
 				}
 

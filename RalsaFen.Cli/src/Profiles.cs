@@ -52,12 +52,12 @@ namespace RalsaFen.Cli
                         {
                             if (result.Success)
                             {
-                                Util.ChangeColor(Colours.y);
+                                Util.ChangeColor(Colours.Yellow);
                                 // Negative alignment left-justifies into 30- and 40-character
                                 // columns; longer values are not truncated and push later columns
                                 // right.
                                 Console.WriteLine("{0,-30} {1, -40}", "Name", "Description");
-                                Util.ChangeColor(Colours.w);
+                                Util.ChangeColor(Colours.White);
 
                                 foreach (var i in result.Results)
                                 {

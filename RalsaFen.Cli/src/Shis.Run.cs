@@ -77,17 +77,17 @@ namespace RalsaFen.Cli
 
                 // SHOW LOG
                 case "log":
-                    Util.ChangeColor(Colours.y);
+                    Util.ChangeColor(Colours.Yellow);
                     Console.WriteLine("{0,-30} {1, -10} {2,-30} {3,-8} {4,-30}","Tag", "Version", "Date", "Resume", "Category");
-                    Util.ChangeColor(Colours.w);
+                    Util.ChangeColor(Colours.White);
                     foreach(var o in result.Results)
                         Console.WriteLine("{0,-30} {1, -10} {2,-30} {3,-8} {4,-30}", o.tag, o.version, o.hCreationDate, o.resume, o.category);
                     break;
 
                 case "show":
-                    Util.ChangeColor(Colours.y);
+                    Util.ChangeColor(Colours.Yellow);
                     Console.WriteLine("{0,-30} {1, -10} {2,-30} {3,-8} {4,-30}","Tag", "Version", "Resume", "Approved", "Category");
-                    Util.ChangeColor(Colours.w);
+                    Util.ChangeColor(Colours.White);
                     foreach(var o in result.Results)
                         Console.WriteLine("{0,-30} {1, -10} {2,-30} {3,-8} {4,-30}", o.tag, o.version, o.resume, o.approved, o.category);
                     break;

@@ -41,9 +41,9 @@ namespace RalsaFen.Cli
                     {
                         if (result.Success)
                         {
-                            Util.ChangeColor(Colours.y);
+                            Util.ChangeColor(Colours.Yellow);
                             Console.WriteLine("{0,-30} {1, -20} {2,-30}", "Name", "Login", "Profile");
-                            Util.ChangeColor(Colours.w);
+                            Util.ChangeColor(Colours.White);
                             foreach (dynamic usr in result.Results)
                                 Console.WriteLine("{0,-30} {1, -20} {2,-30}", usr.name, usr.user, usr.profile);
                         }

@@ -2,11 +2,11 @@ using System;
 
 namespace RalsaFen.Cli
 {
-    /// <summary>Console colours the commands switch between: y for headers, w for rows.</summary>
+    /// <summary>Console colours the commands switch between: yellow for headers, white for rows.</summary>
     public enum Colours
     {
-        y,
-        w
+        Yellow,
+        White
     }
 
     public static class Util
@@ -16,14 +16,14 @@ namespace RalsaFen.Cli
         /// </summary>
         public static void Oops()
         {
-            ChangeColor(Colours.y);
+            ChangeColor(Colours.Yellow);
             Console.WriteLine("Oops! Something went wrong. Please check your request and try again.");
-            ChangeColor(Colours.w);
+            ChangeColor(Colours.White);
         }
 
         public static void ChangeColor(Colours colour)
         {
-            Console.ForegroundColor = colour == Colours.y ? ConsoleColor.Yellow : ConsoleColor.White;
+            Console.ForegroundColor = colour == Colours.Yellow ? ConsoleColor.Yellow : ConsoleColor.White;
         }
     }
 }

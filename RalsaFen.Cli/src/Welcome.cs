@@ -18,9 +18,9 @@ namespace RalsaFen.Cli
         /// </summary>
         internal override void _run(dynamic request)
         {
-            Util.ChangeColor(Colours.y);
+            Util.ChangeColor(Colours.Yellow);
             Console.WriteLine("RalsaFen command line");
-            Util.ChangeColor(Colours.w);
+            Util.ChangeColor(Colours.White);
             Console.WriteLine("Type help for the list of commands, quit to exit.");
         }
 
