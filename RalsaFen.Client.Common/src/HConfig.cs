@@ -48,14 +48,13 @@ namespace RalsaFen.Client.Common
 
         public static HConfig NewConfig(string currentSecret = "")
         {
-            var u = GetMac();
             return new HConfig
             {
                 DefaultHoxDbSvcUrl = httpDomain,
                 DefaultHoxMqSvcUrl = mqDomain,
                 SandboxHoxDbSvcUrl = httpDomain.Replace("https://JFK", "http://DUB"),
                 SandboxHoxMqSvcUrl = mqDomain.Replace("mq00", "mq01"),
-                InstanceId = u,
+                InstanceId = GetMac(),
                 HoxDbApiSecret = currentSecret
             };
         }
@@ -65,13 +64,11 @@ namespace RalsaFen.Client.Common
         /// </summary>
         private static string GetMac()
         {
-            var macAddr =
+            return
                 (from nic in NetworkInterface.GetAllNetworkInterfaces()
                     where nic.OperationalStatus == OperationalStatus.Up
                     select nic.GetPhysicalAddress().ToString()
                 ).FirstOrDefault();
-
-            return macAddr;
         }
 
         public string DefaultHoxDbSvcUrl { get; set; }
