@@ -137,7 +137,7 @@ namespace RalsaFen.Cli
                                     // feature. Taking the _id of the first live match makes the
                                     // update overwrite the current feature with the older content.
                                     result._id = current.Results[0]._id;
-                                    var response = hxSvc.Update(new UpdateRequest(featcontainer, result));
+                                    using var response = hxSvc.Update(new UpdateRequest(featcontainer, result));
                                     if (response.Success)
                                         Console.WriteLine(string.Format("{0} reverted to version {1}", result.tag, result.version));
                                     else
@@ -190,7 +190,7 @@ namespace RalsaFen.Cli
                             // through New under its own tag.
                             if (result.include != null)
                             {
-                                var request2 = GetSearchRequest();
+                                using var request2 = GetSearchRequest();
                                 foreach (var include in result.include)
                                 {
                                     request2.document.tag = include.ToString();

@@ -187,7 +187,7 @@ namespace RalsaFen.Local.Api.Controllers
                             , custumerid = secretkey
                             , amount = amountInCents
                             , token = stripeToken
-                            , email = form["stripeEmail"][0]
+                            , email = form["stripeEmail"].ToString()
                             , subscription = true
                         });
 

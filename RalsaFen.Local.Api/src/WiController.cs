@@ -362,9 +362,9 @@ namespace RalsaFen.Local.Api.Controllers
                 }
                 return Json(new { Success = false, Error = res.Error });
             }
-            catch
+            catch (Exception ex)
             {
-                return Json(new { Success = false });
+                return Json(new { Success = false, Error = ex.Message });
             }
         }
 
