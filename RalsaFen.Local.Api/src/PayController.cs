@@ -7,7 +7,6 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
 using System;
-using System.Text.Encodings.Web;
 
 namespace RalsaFen.Local.Api.Controllers
 {
@@ -30,13 +29,6 @@ namespace RalsaFen.Local.Api.Controllers
             return View("Index", f);
         }
 
-        internal static string EncodeInitArgument(string value)
-        {
-            // Applies JavaScript string escaping first, then HTML escaping, because the value ends
-            // up inside a quoted JS string literal that itself sits inside an HTML attribute. A
-            // null value becomes an empty string, so the call renders as CreateOrder('', ...).
-            return HtmlEncoder.Default.Encode(JavaScriptEncoder.Default.Encode(value ?? string.Empty));
-        }
         [AllowAnonymous]
         [HttpGet, Route("/Pay/CreateOrder/{id}/{customerid?}")]
         [SetAliasAsync]

@@ -330,7 +330,7 @@ namespace RalsaFen.Local.Api.Controllers
             if (res!=null && res.Success)
             {
                 hform.Html = GetHtmlCssJsCombined(res.Results[0].css?.ToString(), res.Results[0].html?.ToString(), res.Results[0].js?.ToString());
-                hform.TagInit = "ng-init=\"Getform('" + PayController.EncodeInitArgument(tag.ToLower()) + "')\"";
+                hform.TagInit = "ng-init=\"Getform('" + EncodeInitArgument(tag.ToLower()) + "')\"";
             }
             return View(hform);
         }

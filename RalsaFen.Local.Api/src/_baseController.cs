@@ -12,6 +12,7 @@ using System.IdentityModel.Tokens.Jwt;
 using Microsoft.IdentityModel.Tokens;
 using RalsaFen.DB.Utils;
 using Newtonsoft.Json;
+using System.Text.Encodings.Web;
 
 namespace RalsaFen.Local.Api.Controllers
 {
@@ -243,14 +244,22 @@ namespace RalsaFen.Local.Api.Controllers
             }
         }
 
+        internal static string EncodeInitArgument(string value)
+        {
+            // Applies JavaScript string escaping first, then HTML escaping, because the value ends
+            // up inside a quoted JS string literal that itself sits inside an HTML attribute. A
+            // null value becomes an empty string, so the call renders as CreateOrder('', ...).
+            return HtmlEncoder.Default.Encode(JavaScriptEncoder.Default.Encode(value ?? string.Empty));
+        }
+
         /// <summary>
         /// The form's ng-init: the values are encoded for a JS string in a quoted attribute, and
         /// the broker's user and password stay on the server.
         /// </summary>
         private static string FormInit(string alias, string tag, string area, string user)
         {
-            return area == "pages" ? $"ng-init=\"Setup('{PayController.EncodeInitArgument(alias)}', '{PayController.EncodeInitArgument(tag)}')\""
-                : $"ng-init=\"Setup('{PayController.EncodeInitArgument(tag)}','{PayController.EncodeInitArgument(user)}','Y');StartMqtt('topic','test', '', '','{PayController.EncodeInitArgument(alias)}');\"";
+            return area == "pages" ? $"ng-init=\"Setup('{EncodeInitArgument(alias)}', '{EncodeInitArgument(tag)}')\""
+                : $"ng-init=\"Setup('{EncodeInitArgument(tag)}','{EncodeInitArgument(user)}','Y');StartMqtt('topic','test', '', '','{EncodeInitArgument(alias)}');\"";
         }
 
         private static string GetFormCachePath(string alias, string tag)
