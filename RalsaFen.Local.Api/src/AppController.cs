@@ -27,16 +27,11 @@ namespace RalsaFen.Local.Api.Controllers
     [SetAliasAsync]
     public IActionResult SubdomainTagPublicPage(string tag)
     {
-      try
+      if (User.Identity.IsAuthenticated)
       {
-        if (User.Identity.IsAuthenticated)
-        {
-          return View("Index", GetForm(RouteData.Values["alias"]?.ToString(), tag, "app", GetClaim("name")));
-        }
-        return View("Login", new PWiForm { Alias = RouteData.Values["alias"]?.ToString(), Tag = tag });
+        return View("Index", GetForm(RouteData.Values["alias"]?.ToString(), tag, "app", GetClaim("name")));
       }
-      finally
-      { }
+      return View("Login", new PWiForm { Alias = RouteData.Values["alias"]?.ToString(), Tag = tag });
     }
 
     [AllowAnonymous]
@@ -93,17 +88,13 @@ namespace RalsaFen.Local.Api.Controllers
     [SetAliasAsync]
     public IActionResult AliasPublicPage(string tag, string login)
     {
-      try
+      var form = GetForm(RouteData.Values["alias"]?.ToString(), login.ToLower(), "app");
+      if (tag.ToLower().EndsWith("login"))
       {
-        var form = GetForm(RouteData.Values["alias"]?.ToString(), login.ToLower(), "app");
-        if (tag.ToLower().EndsWith("login"))
-        {
-          form.IsLoginPage = true;
-        }
-        form.TagInit = "ng-init=SetTag('" + EncodeStringLiteral(tag) + "')";
-        return View("Index", form);
+        form.IsLoginPage = true;
       }
-      finally { }
+      form.TagInit = "ng-init=SetTag('" + EncodeStringLiteral(tag) + "')";
+      return View("Index", form);
     }
 
     private static string EncodeStringLiteral(string value)
@@ -131,23 +122,19 @@ namespace RalsaFen.Local.Api.Controllers
       }
       var auth = svc.AuthCall("Wi", "LoginFromAlias", new
         { alias = RouteData.Values["alias"]?.ToString(), request, role = "pwi" }, false, false);
-      try
+      if (auth.Success)
       {
-        if (auth.Success)
+        var principal = GetPrincipal(auth.Token);
+        if (principal == null)
         {
-          var principal = GetPrincipal(auth.Token);
-          if (principal == null)
-          {
-            return new AuthResponse { Success = false, Error = "Invalid auth token, please try again." };
-          }
-          var identity = new ClaimsIdentity(principal.Claims, "password");
-          await HttpContext.SignInAsync("Cookies", new ClaimsPrincipal(identity),
-            new AuthenticationProperties { ExpiresUtc = DateTime.Now.AddMinutes(1440) });
-          auth.Result = "/App/" + tag;
+          return new AuthResponse { Success = false, Error = "Invalid auth token, please try again." };
         }
-        return auth;
+        var identity = new ClaimsIdentity(principal.Claims, "password");
+        await HttpContext.SignInAsync("Cookies", new ClaimsPrincipal(identity),
+          new AuthenticationProperties { ExpiresUtc = DateTime.Now.AddMinutes(1440) });
+        auth.Result = "/App/" + tag;
       }
-      finally { auth = null; }
+      return auth;
     }
 
     [AllowAnonymous]
@@ -205,21 +192,14 @@ namespace RalsaFen.Local.Api.Controllers
     [Route("getform/{tag}")]
     public object GetForm(string tag)
     {
-      var form = new HoxForm
-      {
-        Html = "<div class=\"mx-auto\"><div class=\"Woo-SubTitle\">Sorry the app you are looking for aren't available or you may don't have permission to access it.</div></div>"
-      };
-      SearchResult res = null;
-
       try
       {
-        res = svc.SearchCall("Wi", "GetForm",
+        var res = svc.SearchCall("Wi", "GetForm",
          new { tag = tag.ToLower(), secretKey = GetSecretKey(), userLogin = GetClaim("profile") }, false, false);
 
 
         if (res != null && res.Success)
         {
-          form.TagInit = "ng-init=Setup('" + tag + "','" + GetClaim("name") + "','" + res.Message + "')";
           dynamic r = res.Results;
 
           r[0].html = GetHtmlCssJsCombined(r[0].css?.ToString(), r[0].html?.ToString(), r[0].js?.ToString());
@@ -236,32 +216,20 @@ namespace RalsaFen.Local.Api.Controllers
         return Json(new { success = false, message =
           "The app you are looking for aren't available or you may don't have permission to access it." });
       }
-      finally
-      {
-        form = null;
-        res = null;
-      }
     }
     [Authorize]
     [ClaimRequirement("hoxrole", "pwi")]
     [Route("getform/{tag}/true")]
     public object GetFormWithData(string tag, [FromBody]dynamic filter = null)
     {
-      var form = new HoxForm
-      {
-        Html = "<div class=\"main col-md - 9 col - md - push - 3 col - lg - push - 3\"><div class=\"Woo-SubTitle\">Sorry the app you are looking for aren't available or you may don't have permission to access it.</div></div>"
-      };
-      SearchResult res = null;
-
       try
       {
-        res = svc.SearchCall("Wi", "GetForm",
+        var res = svc.SearchCall("Wi", "GetForm",
          new { tag = tag.ToLower(), secretKey = GetSecretKey(), userLogin = GetClaim("profile") }, false, false);
 
 
         if (res != null && res.Success)
         {
-          form.TagInit = "ng-init=Setup('" + tag + "','" + GetClaim("name") + "','" + res.Message + "')";
           dynamic r = res.Results;
 
           r[0].html = GetHtmlCssJsCombined(r[0].css?.ToString(), r[0].html?.ToString(), r[0].js?.ToString());
@@ -287,11 +255,6 @@ namespace RalsaFen.Local.Api.Controllers
         return Json(new { success = false, message =
           "The app you are looking for aren't available or you may don't have permission to access it." });
       }
-      finally
-      {
-        form = null;
-        res = null;
-      }
     }
 
 
@@ -307,16 +270,11 @@ namespace RalsaFen.Local.Api.Controllers
 
       var found = svc.Search(new SearchRequest(container: container, secretkey: GetSecretKey(),
         document: parameters));
-      try
+      if (found.Success)
       {
-        if (found.Success)
-        {
-          return Json(found.Results);
-        }
-        return null;
+        return Json(found.Results);
       }
-      finally { found = null; }
-
+      return null;
     }
 
     [Authorize]
@@ -327,26 +285,19 @@ namespace RalsaFen.Local.Api.Controllers
     {
       var form = svc.SearchCall("Wi", "GetForm",
         new { tag = tag.ToLower(), secretKey = GetSecretKey(), userLogin = GetClaim("profile") }, false, false);
-      try
+      if (form.Success)
       {
-        if (form.Success)
+        EncriptPwd(request);
+        var res = svc.Add(new InsertRequest(form.Results[0].container.ToString(), request, GetSecretKey()));
+        if (res.Success)
         {
-          EncriptPwd(request);
-          var res = svc.Add(new InsertRequest(form.Results[0].container.ToString(), request, GetSecretKey()));
-          if (res.Success)
-          {
-            res.Message = "Register inserted with success.";
-          }
-          return Json(res);
+          res.Message = "Register inserted with success.";
         }
-        else
-        {
-          return Json(form);
-        }
+        return Json(res);
       }
-      finally
+      else
       {
-        form = null;
+        return Json(form);
       }
     }
     [Authorize]
@@ -357,26 +308,19 @@ namespace RalsaFen.Local.Api.Controllers
     {
       var form = svc.SearchCall("Wi", "GetForm",
         new { tag = tag.ToLower(), secretKey = GetSecretKey(), userLogin = GetClaim("profile") }, false, false);
-      try
+      if (form.Success)
       {
-        if (form.Success)
+        EncriptPwd(request);
+        var res = svc.Update(new UpdateRequest(form.Results[0].container.ToString(), request, GetSecretKey(), false));
+        if (res.Success)
         {
-          EncriptPwd(request);
-          var res = svc.Update(new UpdateRequest(form.Results[0].container.ToString(), request, GetSecretKey(), false));
-          if (res.Success)
-          {
-            res.Message = "Register updated with success.";
-          }
-          return Json(res);
+          res.Message = "Register updated with success.";
         }
-        else
-        {
-          return Json(form);
-        }
+        return Json(res);
       }
-      finally
+      else
       {
-        form = null;
+        return Json(form);
       }
     }
     [Authorize]
@@ -387,16 +331,12 @@ namespace RalsaFen.Local.Api.Controllers
     {
       var form = svc.SearchCall("Wi", "GetForm",
         new { tag = tag.ToLower(), secretKey = GetSecretKey(), userLogin=GetClaim("profile") }, false, false);
-      try
+      if (form.Success)
       {
-        if (form.Success)
-        {
-          return Json(svc.Delete(new SearchRequest(form.Results[0].container.ToString(),
-            GetSecretKey(), new { id })));
-        }
-        return Json(form);
+        return Json(svc.Delete(new SearchRequest(form.Results[0].container.ToString(),
+          GetSecretKey(), new { id })));
       }
-      finally { form = null; }
+      return Json(form);
     }
   }
 }

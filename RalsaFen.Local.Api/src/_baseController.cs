@@ -190,58 +190,51 @@ namespace RalsaFen.Local.Api.Controllers
                 Html = @"<div class=""mx-auto""><div class=""Woo-SubTitle"">Sorry the interface you are looking for are not available.</div></div>"
             };
 
-            try
+            if (!string.IsNullOrEmpty(alias))
             {
-                if (!string.IsNullOrEmpty(alias))
+                string cachePath = GetFormCachePath(alias, tag);
+                if (cachePath == null)
                 {
-                    string cachePath = GetFormCachePath(alias, tag);
-                    if (cachePath == null)
-                    {
-                        return form;
-                    }
-
-                    if (!update && System.IO.File.Exists(cachePath))
-                    {
-                        using (StreamReader r = new StreamReader(cachePath))
-                        {
-                            // read file as a string
-                            string strFile = r.ReadToEnd();
-
-                            // deserialize JSON from the file contents
-                            Models.HoxForm formhx = Newtonsoft.Json.JsonConvert.DeserializeObject
-                                                        <Models.HoxForm>(strFile);
-
-                            formhx.TagInit = FormInit(alias, tag, area, user);
-                            formhx.Alias = alias;
-
-                            return formhx;
-                        }
-                    }
-                    else
-                    {
-                        using (SearchResult result = this.svc.SearchCall("Wi", "GetFormFromAlias", new { id = alias, tag = tag.ToLower(), user = "" }, false, false))
-                        {
-                            // Only a form that was found is cached, so a failed lookup is tried
-                            // again on the next request.
-                            if (result != null && result.Success)
-                            {
-                                dynamic row = result.Results[0];
-                                form.Html = GetHtmlCssJsCombined(row.css?.ToString(), row.html?.ToString(), row.js?.ToString());
-                                System.IO.File.WriteAllText(cachePath, Newtonsoft.Json.JsonConvert.SerializeObject(form));
-                            }
-
-                            form.TagInit = FormInit(alias, tag, area, user);
-                            form.Alias = alias;
-                        }
-                    }
+                    return form;
                 }
 
-                return form;
+                if (!update && System.IO.File.Exists(cachePath))
+                {
+                    using (StreamReader r = new StreamReader(cachePath))
+                    {
+                        // read file as a string
+                        string strFile = r.ReadToEnd();
+
+                        // deserialize JSON from the file contents
+                        Models.HoxForm formhx = Newtonsoft.Json.JsonConvert.DeserializeObject
+                                                    <Models.HoxForm>(strFile);
+
+                        formhx.TagInit = FormInit(alias, tag, area, user);
+                        formhx.Alias = alias;
+
+                        return formhx;
+                    }
+                }
+                else
+                {
+                    using (SearchResult result = this.svc.SearchCall("Wi", "GetFormFromAlias", new { id = alias, tag = tag.ToLower(), user = "" }, false, false))
+                    {
+                        // Only a form that was found is cached, so a failed lookup is tried
+                        // again on the next request.
+                        if (result != null && result.Success)
+                        {
+                            dynamic row = result.Results[0];
+                            form.Html = GetHtmlCssJsCombined(row.css?.ToString(), row.html?.ToString(), row.js?.ToString());
+                            System.IO.File.WriteAllText(cachePath, Newtonsoft.Json.JsonConvert.SerializeObject(form));
+                        }
+
+                        form.TagInit = FormInit(alias, tag, area, user);
+                        form.Alias = alias;
+                    }
+                }
             }
-            finally
-            {
-                form = null;
-            }
+
+            return form;
         }
 
         internal static string EncodeInitArgument(string value)
