@@ -12,8 +12,7 @@ namespace RalsaFen.Cli
         void New(dynamic c,string newtag)
         {
             Console.WriteLine("Please note that this option don't work from any account except from master. Please use Clone instead.");
-            var refstring = "Creating new feature from [{0}:{1}]:";
-            Console.WriteLine(string.Format(refstring, c.tag, c.version));
+            Console.WriteLine(string.Format("Creating new feature from [{0}:{1}]:", c.tag, c.version));
             if (string.IsNullOrEmpty(newtag))
             {
                 Console.WriteLine("New tag:");
@@ -21,7 +20,7 @@ namespace RalsaFen.Cli
             }
             // Built before c.tag is overwritten so it keeps the source tag, e.g. "alpha saved as
             // beta".
-            var persisttag = $"{c.tag} saved as {newtag}";
+            var message = $"{c.tag} saved as {newtag}";
             c.tag = newtag;
             // Cleared so the record is stored apart from its source instead of reusing its id.
             c._id = null;
@@ -44,18 +43,18 @@ namespace RalsaFen.Cli
             var r = new BasicResponse();
             
             var check = this.hxSvc.Search(new SearchRequest(this.featcontainer,new { tag=c.tag }));
-            if (check.Success == true)
+            if (check.Success)
             {
                 Console.WriteLine("This feature tag is in use, update (Y/N/E)?");
                 // Any answer other than Y or N saves nothing in this call.
-                var ops = Console.ReadLine().ToUpper();
-                if (ops == "Y")
+                var answer = Console.ReadLine().ToUpper();
+                if (answer == "Y")
                 {
                     // Takes the id of the first match so the update overwrites that stored record.
                     c._id = check.Results[0]._id;
                     r = this.hxSvc.Update(new UpdateRequest(featcontainer, c));
                 }
-                else if (ops == "N")
+                else if (answer == "N")
                 {
                     // The prompts run again, starting with a new tag.
                     New(c,null);
@@ -65,8 +64,8 @@ namespace RalsaFen.Cli
             {
                 r = this.hxSvc.Add(new InsertRequest(featcontainer, c));
             }
-            if(r.Success==true)
-                Console.WriteLine(persisttag);
+            if(r.Success)
+                Console.WriteLine(message);
         }
 
     }

@@ -7,34 +7,34 @@ namespace RalsaFen.Cli
 {
     public partial class Features : BaseCmd, ICmd
     {
-        internal override void _run(dynamic r)
+        internal override void _run(dynamic request)
         {
-            var request = GetSearchRequest();
+            var search = GetSearchRequest();
 
-            switch (r.filter?[0].ToString())
+            switch (request.filter?[0].ToString())
             {
                 case null:
                 case "all":
                     break;
                 case "-pre":
-                    request.pre = true;
+                    search.pre = true;
                     break;
                 case "-category":
                     // The category value is the second filter element, so "-category" needs a
                     // value after it.
-                    request.document.category = r.filter[1].ToString();
+                    search.document.category = request.filter[1].ToString();
                     break;
                 case "-tag":
-                    request.document.tag = r.filter[1].ToString();
+                    search.document.tag = request.filter[1].ToString();
                     break;
                 default:
                     // Any filter that is not a known keyword is treated as a tag. The "-tag "
                     // prefix is stripped, so "-tag foo" and "foo" select the same feature.
-                    request.document.tag = r.filter[0].ToString().Replace("-tag ", "");
+                    search.document.tag = request.filter[0].ToString().Replace("-tag ", "");
                     break;
             }
 
-            using (var searchResult = hxSvc.SearchCall("Br", "Features", request, true, true))
+            using (var searchResult = hxSvc.SearchCall("Br", "Features", search, true, true))
             {
                 // A null result means the call itself produced nothing. This is handled apart from
                 // a result that reports failure.
@@ -50,7 +50,7 @@ namespace RalsaFen.Cli
                     return;
                 }
 
-                switch (r.command?.ToString())
+                switch (request.command?.ToString())
                 {
                     case null:
                         return;
@@ -85,20 +85,20 @@ namespace RalsaFen.Cli
                             // includes.
                             if (result.include != null)
                             {
-                                using (var request2 = GetSearchRequest())
+                                using (var includeSearch = GetSearchRequest())
                                 {
                                     foreach (var include in result.include)
                                     {
-                                        request2.document.tag = include.ToString();
-                                        using (var searchResult2 = hxSvc.SearchCall("Br", "Features", request2, true, true))
+                                        includeSearch.document.tag = include.ToString();
+                                        using (var includeResult = hxSvc.SearchCall("Br", "Features", includeSearch, true, true))
                                         {
                                             // A failed or empty include lookup is reported, and the
                                             // loop moves on to the remaining includes.
-                                            if (searchResult2?.Success == true)
+                                            if (includeResult?.Success == true)
                                             {
-                                                Clone(searchResult2.Results[0], searchResult2.Results[0].tag.ToString());
-                                                File.WriteAllText(FeaturePath(searchResult2.Results[0].tag, ".html"), searchResult2.Results[0].html.ToString());
-                                                Console.WriteLine(Path.Combine(BasePath, $"{searchResult2.Results[0].tag}.html saved to disk."));
+                                                Clone(includeResult.Results[0], includeResult.Results[0].tag.ToString());
+                                                File.WriteAllText(FeaturePath(includeResult.Results[0].tag, ".html"), includeResult.Results[0].html.ToString());
+                                                Console.WriteLine(Path.Combine(BasePath, $"{includeResult.Results[0].tag}.html saved to disk."));
                                             }
                                             else
                                                 Console.WriteLine("Failed to clone {0}. Please try again.", include);
@@ -108,7 +108,7 @@ namespace RalsaFen.Cli
                             }
                             else
                             {
-                                Clone(result, r.newtag?.ToString());
+                                Clone(result, request.newtag?.ToString());
                                 File.WriteAllText(FeaturePath(result.tag, ".html"), result.html.ToString());
                                 Console.WriteLine(Path.Combine(BasePath, $"{result.tag}.html saved to disk."));
                             }
@@ -190,17 +190,17 @@ namespace RalsaFen.Cli
                             // through New under its own tag.
                             if (result.include != null)
                             {
-                                using var request2 = GetSearchRequest();
+                                using var includeSearch = GetSearchRequest();
                                 foreach (var include in result.include)
                                 {
-                                    request2.document.tag = include.ToString();
-                                    using (var searchResult2 = hxSvc.SearchCall("Br", "Features", request2, true, true))
+                                    includeSearch.document.tag = include.ToString();
+                                    using (var includeResult = hxSvc.SearchCall("Br", "Features", includeSearch, true, true))
                                     {
-                                        if (searchResult2?.Success == true)
+                                        if (includeResult?.Success == true)
                                         {
-                                            New(searchResult2.Results[0], searchResult2.Results[0].tag.ToString());
-                                            File.WriteAllText(FeaturePath(searchResult2.Results[0].tag, ".html"), searchResult2.Results[0].html.ToString());
-                                            Console.WriteLine(Path.Combine(BasePath, $"{searchResult2.Results[0].tag}.html saved to disk."));
+                                            New(includeResult.Results[0], includeResult.Results[0].tag.ToString());
+                                            File.WriteAllText(FeaturePath(includeResult.Results[0].tag, ".html"), includeResult.Results[0].html.ToString());
+                                            Console.WriteLine(Path.Combine(BasePath, $"{includeResult.Results[0].tag}.html saved to disk."));
                                         }
                                         else
                                             Console.WriteLine("Failed to clone {0}. Please try again.", include);
@@ -209,7 +209,7 @@ namespace RalsaFen.Cli
                             }
                             else
                             {
-                                New(result, r.newtag?.ToString());
+                                New(result, request.newtag?.ToString());
                                 File.WriteAllText(FeaturePath(result.tag, ".html"), result.html.ToString());
                                 Console.WriteLine(Path.Combine(BasePath, $"{result.tag}.html saved to disk."));
                             }

@@ -35,21 +35,21 @@ namespace RalsaFen.Cli
             c._id = null;
             Console.WriteLine(string.Format("Title:[{0}]", c.title));
             // An empty line keeps the value shown in brackets; only typed text replaces it.
-            var r = Console.ReadLine();
-            if (!string.IsNullOrEmpty(r))
-                c.title = r;
+            var input = Console.ReadLine();
+            if (!string.IsNullOrEmpty(input))
+                c.title = input;
             Console.WriteLine(string.Format("Container:[{0}]", c.container));
-            r = Console.ReadLine();
-            if (!string.IsNullOrEmpty(r))
-                c.container = r;
+            input = Console.ReadLine();
+            if (!string.IsNullOrEmpty(input))
+                c.container = input;
             Console.WriteLine(string.Format("Search tags:[{0}]", c.searchtags));
-            r = Console.ReadLine();
-            if (!string.IsNullOrEmpty(r))
-                c.searchtags = r;
+            input = Console.ReadLine();
+            if (!string.IsNullOrEmpty(input))
+                c.searchtags = input;
             Console.WriteLine(string.Format("Short Summary:[{0}]", c.resume));
-            r = Console.ReadLine();
-            if (!string.IsNullOrEmpty(r))
-                c.resume = r;
+            input = Console.ReadLine();
+            if (!string.IsNullOrEmpty(input))
+                c.resume = input;
             // The lookup uses the instance field container, not the container the user may have
             // just typed into c.container, so an edited container does not change where the entry
             // is searched, updated or added.

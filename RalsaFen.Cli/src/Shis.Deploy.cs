@@ -10,7 +10,7 @@ namespace RalsaFen.Cli
 		/// Prompts the operator to republish the package c under a new tag, keeping each shown
 		/// value when the reply is empty. Price is always replaced, even by an empty reply.
 		/// </summary>
-		private void Feature( dynamic c, string newtag)
+		private void Deploy( dynamic c, string newtag)
 		{
 			Console.WriteLine(string.Format("Deploying [{0}:{1}]:", c.tag, c.version));
 			if (string.IsNullOrEmpty(newtag)) {
@@ -23,21 +23,21 @@ namespace RalsaFen.Cli
 			// Clears the old identifier so the record is saved as a new entry.
 			c._id = null;
 			Console.WriteLine(string.Format("Title:[{0}]", c.title));
-			var temp = Console.ReadLine();
-			if(!string.IsNullOrEmpty(temp))
-				c.title = temp;
+			var input = Console.ReadLine();
+			if(!string.IsNullOrEmpty(input))
+				c.title = input;
 			Console.WriteLine(string.Format("Container:[{0}]", c.container));
-			temp = Console.ReadLine ();
-			if (!string.IsNullOrEmpty (temp))
-				c.container = temp;
+			input = Console.ReadLine ();
+			if (!string.IsNullOrEmpty (input))
+				c.container = input;
 			Console.WriteLine(string.Format("Short Summary:[{0}]", c.resume));
-			temp = Console.ReadLine();
-			if(!string.IsNullOrEmpty(temp))
-				c.resume = temp;
+			input = Console.ReadLine();
+			if(!string.IsNullOrEmpty(input))
+				c.resume = input;
 			Console.WriteLine(string.Format("Category:[{0}]", c.category));
-			temp = Console.ReadLine();
-			if(!string.IsNullOrEmpty(temp))
-				c.category = temp;
+			input = Console.ReadLine();
+			if(!string.IsNullOrEmpty(input))
+				c.category = input;
 			Console.WriteLine("Price:");
 			c.price = Console.ReadLine();
 		}

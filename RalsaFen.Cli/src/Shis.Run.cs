@@ -80,46 +80,46 @@ namespace RalsaFen.Cli
                     Util.ChangeColor(Colours.Yellow);
                     Console.WriteLine("{0,-30} {1, -10} {2,-30} {3,-8} {4,-30}","Tag", "Version", "Date", "Resume", "Category");
                     Util.ChangeColor(Colours.White);
-                    foreach(var o in result.Results)
-                        Console.WriteLine("{0,-30} {1, -10} {2,-30} {3,-8} {4,-30}", o.tag, o.version, o.hCreationDate, o.resume, o.category);
+                    foreach(var shi in result.Results)
+                        Console.WriteLine("{0,-30} {1, -10} {2,-30} {3,-8} {4,-30}", shi.tag, shi.version, shi.hCreationDate, shi.resume, shi.category);
                     break;
 
                 case "show":
                     Util.ChangeColor(Colours.Yellow);
                     Console.WriteLine("{0,-30} {1, -10} {2,-30} {3,-8} {4,-30}","Tag", "Version", "Resume", "Approved", "Category");
                     Util.ChangeColor(Colours.White);
-                    foreach(var o in result.Results)
-                        Console.WriteLine("{0,-30} {1, -10} {2,-30} {3,-8} {4,-30}", o.tag, o.version, o.resume, o.approved, o.category);
+                    foreach(var shi in result.Results)
+                        Console.WriteLine("{0,-30} {1, -10} {2,-30} {3,-8} {4,-30}", shi.tag, shi.version, shi.resume, shi.approved, shi.category);
                     break;
 
                 case "clone":
                     // CLONE APP TO CURRENT DIRECTORY
-                    foreach(var fl in result.Results)
+                    foreach(var shi in result.Results)
                     {
-                        Clone(fl, request.newtag?.ToString());
-                        File.WriteAllText(TagPath(fl.tag, ".html"), fl.html.ToString());
-                        Console.WriteLine(Path.Combine(BasePath, $"{fl.tag}.html saved to disk."));
+                        Clone(shi, request.newtag?.ToString());
+                        File.WriteAllText(TagPath(shi.tag, ".html"), shi.html.ToString());
+                        Console.WriteLine(Path.Combine(BasePath, $"{shi.tag}.html saved to disk."));
                     }
                     break;
 
                 case "revert":
                     // REVERT APP TO SELECTED VERSION
-                    foreach(var fl in result.Results)
+                    foreach(var shi in result.Results)
                     {
                         var found = hxSvc.Search(new SearchRequest(container, new {
-                            tag = fl.tag
+                            tag = shi.tag
                         }, false, 10000, null));
                         if(found.Success)
                         {
                             // The history record carries its own _id; it is swapped for the live
                             // record's _id so the update overwrites the live feature rather than a
                             // history row. Only the first match is used.
-                            fl._id = found.Results[0]._id;
-                            var resultUpdate = hxSvc.Update(new UpdateRequest(container, fl));
+                            shi._id = found.Results[0]._id;
+                            var resultUpdate = hxSvc.Update(new UpdateRequest(container, shi));
                             if(resultUpdate.Success)
                             {
-                                UpdateShiCache(fl.tag.ToString());
-                                Console.WriteLine($"{fl.tag} reverted to version {fl.version}");
+                                UpdateShiCache(shi.tag.ToString());
+                                Console.WriteLine($"{shi.tag} reverted to version {shi.version}");
                             }
                             else
                             {
@@ -131,52 +131,52 @@ namespace RalsaFen.Cli
 
                 case "pull":
                     // PULL APP FILES TO CURRENT DIRECTORY
-                    foreach (var fl in result.Results)
+                    foreach (var shi in result.Results)
                     {
-                        File.WriteAllText(TagPath(fl.tag, ".html"), fl.html.ToString());
-                        Console.WriteLine(Path.Combine(BasePath, $"{fl.tag}.html saved to disk."));
+                        File.WriteAllText(TagPath(shi.tag, ".html"), shi.html.ToString());
+                        Console.WriteLine(Path.Combine(BasePath, $"{shi.tag}.html saved to disk."));
                         // Null script or style content is written as an empty file.
-                        File.WriteAllText(TagPath(fl.tag, ".js"), fl.js?.ToString());
-                        Console.WriteLine(Path.Combine(BasePath, $"{fl.tag}.js saved to disk."));
-                        File.WriteAllText(TagPath(fl.tag, ".css"), fl.css?.ToString());
-                        Console.WriteLine(Path.Combine(BasePath, $"{fl.tag}.css saved to disk."));
+                        File.WriteAllText(TagPath(shi.tag, ".js"), shi.js?.ToString());
+                        Console.WriteLine(Path.Combine(BasePath, $"{shi.tag}.js saved to disk."));
+                        File.WriteAllText(TagPath(shi.tag, ".css"), shi.css?.ToString());
+                        Console.WriteLine(Path.Combine(BasePath, $"{shi.tag}.css saved to disk."));
                     }
                     break;
 
                 case "push":
                     // FIND APP FILE IN CURRENT DIRECTORY
-                    foreach (var fl in result.Results)
+                    foreach (var shi in result.Results)
                     {
-                        var path = TagPath(fl.tag, ".html");
+                        var path = TagPath(shi.tag, ".html");
                         // Tags without a local .html file are skipped silently.
                         if(File.Exists(path)) 
                         {
                             // PUSH NEW VERSION
                             var html = File.ReadAllText(path);
-                            var jsPath = TagPath(fl.tag, ".js");
-                            var cssPath = TagPath(fl.tag, ".css");
+                            var jsPath = TagPath(shi.tag, ".js");
+                            var cssPath = TagPath(shi.tag, ".css");
                             // Missing script or style files are pushed as empty strings rather
                             // than keeping the stored content.
                             var js=  !File.Exists(jsPath)? "" : File.ReadAllText(jsPath);
                             var css= !File.Exists(cssPath)? "" : File.ReadAllText(cssPath);
                             
                             // Each push raises the version by 0.1, so 1.0 becomes 1.1.
-                            fl.version = NextVersion(fl.version);
-                            fl.html = html;
-                            fl.js =js;
-                            fl.css = css;
+                            shi.version = NextVersion(shi.version);
+                            shi.html = html;
+                            shi.js =js;
+                            shi.css = css;
 
-                            var resultUpdate = hxSvc.Update(new UpdateRequest(container, fl));
+                            var resultUpdate = hxSvc.Update(new UpdateRequest(container, shi));
                             if(resultUpdate.Success)
                             {
-                                Console.WriteLine($"App {fl.tag} successfully pushed.");
+                                Console.WriteLine($"App {shi.tag} successfully pushed.");
                                 // The pushed record is copied into the history container with its
                                 // live _id kept as originalid and _id cleared, so the insert
                                 // creates a new history entry instead of reusing the live key.
-                                fl.originalid=fl._id; 
-                                fl._id=null;
-                                hxSvc.Add(new InsertRequest(histcontainer, fl));
-                                UpdateShiCache(fl.tag.ToString());
+                                shi.originalid=shi._id; 
+                                shi._id=null;
+                                hxSvc.Add(new InsertRequest(histcontainer, shi));
+                                UpdateShiCache(shi.tag.ToString());
                             }
                             else
                             {
@@ -191,10 +191,10 @@ namespace RalsaFen.Cli
                 case "edit":
                 case "open":
                     // EDIT APP FEATURE IN CURRENT DIRECTORY
-                    foreach(var fl in result.Results)
+                    foreach(var shi in result.Results)
                     {
-                        var jsonPath = TagPath(fl.tag, ".json");
-                        File.WriteAllText(jsonPath, JsonConvert.SerializeObject(fl));
+                        var jsonPath = TagPath(shi.tag, ".json");
+                        File.WriteAllText(jsonPath, JsonConvert.SerializeObject(shi));
 
                         // The edited JSON is only pushed when OpenReadAndWaitToPush returns true;
                         // otherwise the file stays on disk and nothing changes.
@@ -203,16 +203,16 @@ namespace RalsaFen.Cli
                             dynamic feature = JsonConvert.DeserializeObject(File.ReadAllText(jsonPath));
                             // The version comes from the fetched record, not the edited file, so a
                             // version typed into the JSON is replaced.
-                            feature.version = NextVersion(fl.version);
+                            feature.version = NextVersion(shi.version);
                             var resultUpdate = hxSvc.Update(new UpdateRequest(container, feature));
                             if(resultUpdate.Success)
                             {
-                                Console.WriteLine($"App {fl.tag} successfully pushed.");
+                                Console.WriteLine($"App {shi.tag} successfully pushed.");
                                 
-                                feature.originalid=fl._id; 
+                                feature.originalid=shi._id; 
                                 feature._id=null; 
                                 hxSvc.Add(new InsertRequest(histcontainer, feature));
-                                UpdateShiCache(fl.tag.ToString());
+                                UpdateShiCache(shi.tag.ToString());
                             }
                             else
                             {
@@ -225,16 +225,16 @@ namespace RalsaFen.Cli
                 case "publish":
                 case "deploy":
                     // APP FEATURE CHANGE MARKETPLACE STATE
-                    foreach (var fl in result.Results)
+                    foreach (var shi in result.Results)
                     {
-                        Feature(fl, request.newtag?.ToString());
+                        Deploy(shi, request.newtag?.ToString());
                         // Casting to double normalises the dynamic version value before it is
                         // sent.
-                        fl.version = (Double)fl.version;
-                        var resultDeploy=hxSvc.BasicCall("Br", "DeployFeature", new UpdateRequest(container, fl), true, true);
+                        shi.version = (Double)shi.version;
+                        var resultDeploy=hxSvc.BasicCall("Br", "DeployFeature", new UpdateRequest(container, shi), true, true);
                         if(resultDeploy.Success)
                         {
-                            Console.WriteLine($"App {fl.tag} version {fl.version} successfully deployed. Please wait for our email confirming it's availability on RalsaFen marketplace.");
+                            Console.WriteLine($"App {shi.tag} version {shi.version} successfully deployed. Please wait for our email confirming it's availability on RalsaFen marketplace.");
                         }
                         else
                         {
@@ -246,16 +246,16 @@ namespace RalsaFen.Cli
 
                 case "delete":
                     // REMOVE SELECTED VERSION
-                    foreach(var fl in result.Results)
+                    foreach(var shi in result.Results)
                     {
                         // Deletion matches on _id, so only the exact versions found by the search
                         // are removed.
                         var resultDelete= hxSvc.Delete(new SearchRequest(container, new 
                         {
-                            _id         = fl._id
+                            _id         = shi._id
                         }, false, 10000, null));
                     if(resultDelete.Success)
-                        Console.WriteLine($"{fl._id} has been deleted. ");
+                        Console.WriteLine($"{shi._id} has been deleted. ");
                     else
                         Console.WriteLine(resultDelete.Error);
                     }
