@@ -208,7 +208,7 @@ namespace RalsaFen.Cli
                 newtag = Console.ReadLine();
             }
             newtag = newtag.ToLower();
-            string Message = $"{c.tag} saved as {newtag}";
+            string message = $"{c.tag} saved as {newtag}";
             c.tag = newtag;
             // Clearing _id stops the copy from overwriting the source document when no record with
             // the new tag exists.
@@ -245,7 +245,7 @@ namespace RalsaFen.Cli
                 br = hxSvc.Add(new InsertRequest(container, c));
 
             if (br.Success)
-                Console.WriteLine(Message);
+                Console.WriteLine(message);
         }
     }
 

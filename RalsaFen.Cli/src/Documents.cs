@@ -281,10 +281,9 @@ namespace RalsaFen.Cli
             }
             // Tags are stored in lower case whatever the user types.
             newtag = newtag.ToLower();
-            string message = "{0} saved as {1}";
             // The message is built before c.tag is overwritten, so it shows both the old and the
             // new tag.
-            string successful = string.Format(message, c.tag, newtag);
+            string message = string.Format("{0} saved as {1}", c.tag, newtag);
             c.tag = newtag;
             // Clearing _id makes the Add below insert a new document rather than target the
             // source.
@@ -307,7 +306,7 @@ namespace RalsaFen.Cli
             // The success message is printed only when the insert succeeds. A failure prints
             // nothing here.
             if (hxSvc.Add(new InsertRequest(container, c)).Success)
-                Console.WriteLine(successful);
+                Console.WriteLine(message);
         }
     }
 }

@@ -69,8 +69,7 @@ namespace RalsaFen.Cli
 			//search first on all subdirs before
 			DirectoryInfo d = new DirectoryInfo(dir);
 			// Subdirectories are handled before the files of this directory.
-			DirectoryInfo[] Dirs = d.GetDirectories();
-			foreach (var dr in Dirs)
+			foreach (var dr in d.GetDirectories())
 			{
 				Console.WriteLine("Scanning subdir " + dr.FullName);
 				SearchFiles(dr.FullName, delete, ratainLimit);

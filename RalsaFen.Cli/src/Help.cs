@@ -19,7 +19,7 @@ namespace RalsaFen.Cli
             // ReadLines streams lazily and throws if the file is absent.
             foreach (var line in File.ReadLines(Path.Combine(AppContext.BaseDirectory, "Help.txt")))
             {
-                Console.WriteLine(line.ToString());
+                Console.WriteLine(line);
             }
         }
 

@@ -28,11 +28,10 @@ namespace RalsaFen.Cli
                     // added just by assigning them.
                     dynamic criteria = JsonConvert.DeserializeObject("{}");
                     criteria.document = JsonConvert.DeserializeObject("{}");
-                    dynamic page_criteria = request.filter;
                     // Only the first filter value is used; "all" or no filter leaves document
                     // empty, so users of every profile are listed.
-                    if (page_criteria != null && page_criteria[0].ToString() != "all")
-                        criteria.document.profile = page_criteria[0].ToString();
+                    if (request.filter != null && request.filter[0].ToString() != "all")
+                        criteria.document.profile = request.filter[0].ToString();
 
                     SearchResult result = hxSvc.SearchCall("Wi", "ListUsers", criteria);
                     // A null result goes to Util.Oops, while an unsuccessful one is printed as
