@@ -33,9 +33,7 @@ namespace RalsaFen.Client.Common
         public InsertRequest(string container, List<KeyValuePair<string, string>> form, bool lazy = false)
         {
             this.container = container;
-
-            var dynDoc = new DynamicDoc(form);
-            document = dynDoc.document;
+            document = new DynamicDoc(form).document;
             this.lazy = lazy;
         }
 

@@ -15,10 +15,10 @@ namespace RalsaFen.Client
 		public object Response { get; set; }
 		public bool HasResponse { get; set; }
 
-		public MQConn(ConnectionFactory conn, IConnection iConn)
+		public MQConn(ConnectionFactory factory, IConnection connection)
 		{
-			factory = conn;
-			connection = iConn;
+			this.factory = factory;
+			this.connection = connection;
 			ch = connection.CreateModel();
 			ch.BasicQos(0, 1, false);
 
@@ -28,15 +28,15 @@ namespace RalsaFen.Client
 		{
 			// One SimpleRpcClient serves all three tries, so each try reuses the same reply queue;
 			// each waits up to 30000 ms, about 90 s in total.
-			using (var cli = new SimpleRpcClient(ch, queue))
+			using (var client = new SimpleRpcClient(ch, queue))
 			{
-				cli.TimeoutMilliseconds = 30000;
+				client.TimeoutMilliseconds = 30000;
 				
-				for (var j = 0; j < 3; j++)
+				for (var retry = 0; retry < 3; retry++)
 				{
 					try
 					{
-						var res = cli.Call(Encoding.UTF8.GetBytes(content));
+						var res = client.Call(Encoding.UTF8.GetBytes(content));
 						// An empty reply is thrown as a TimeoutException so it is logged and
 						// retried like a real timeout.
 						if (res.Length > 0)
@@ -63,11 +63,10 @@ namespace RalsaFen.Client
 								{
 									Exception = $"RPC Timeout - {e.Message}",
 									ErrorType = 1,
-									Count = j,
+									Count = retry,
 									Date = DateTime.Now,
 								}),
 							true, false);
-						continue;
 					}
 				}
 			}

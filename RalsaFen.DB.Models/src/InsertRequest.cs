@@ -55,8 +55,7 @@ namespace RalsaFen.DB.Models
             this.container = container;
             // The form goes through DynamicDoc, so document becomes a JSON string with "on" and
             // "off" changed to "true" and "false".
-            var myDoc = new DynamicDoc(form);
-            this.document = myDoc.document;
+            this.document = new DynamicDoc(form).document;
             this.lazy = lazy;
         }
         /// <summary>

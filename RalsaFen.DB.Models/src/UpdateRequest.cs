@@ -33,8 +33,7 @@ namespace RalsaFen.DB.Models
         public UpdateRequest(string container, List<KeyValuePair<string, string>> form)
         {
             this.container = container;
-            var myDoc = new DynamicDoc(form);
-            this.document = myDoc.document;
+            this.document = new DynamicDoc(form).document;
         }
 
         /// <summary>
@@ -45,8 +44,7 @@ namespace RalsaFen.DB.Models
             this.container = container;
             // If the form already has "hid", this later value replaces it in the document.
             form.Add(new KeyValuePair<string, string>("hid", hid));
-            var myDoc = new DynamicDoc(form);
-            this.document = myDoc.document;
+            this.document = new DynamicDoc(form).document;
         }
 
         public UpdateRequest(string container, Object document, bool lazy = false)

@@ -24,10 +24,10 @@ namespace RalsaFen.Client
         /// One channel is opened per instance; prefetch 1 limits each consumer to a single
         /// unacknowledged message.
         /// </summary>
-        public MQConn(ConnectionFactory conn, IConnection iConn)
+        public MQConn(ConnectionFactory factory, IConnection connection)
         {
-            factory = conn;
-            connection = iConn;
+            this.factory = factory;
+            this.connection = connection;
             ch = connection.CreateModel();
             ch.BasicQos(0, 1, false);
         }
