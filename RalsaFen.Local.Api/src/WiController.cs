@@ -379,10 +379,7 @@ namespace RalsaFen.Local.Api.Controllers
                     secretkey: GetSecretKey(),
                     document: new { featured = true, app = "wi" })));
             //Get user privileges
-            SearchResult res = svc.Search(new SearchRequest(
-                container: "hoxprivileges",
-                secretkey: GetSecretKey(),
-                document: new { profile = GetClaim("profile") }));
+            SearchResult res = GetPrivileges();
             var tags = res?.Results?.Select(r => Convert.ToString(r.app));
             if (tags != null)
             {
@@ -394,6 +391,17 @@ namespace RalsaFen.Local.Api.Controllers
                 return Json(ret);
             }
             return Json(new { Success = false, Error = "Access denied." });
+        }
+
+        /// <summary>
+        /// The apps granted to the signed-in user's profile (hoxprivileges).
+        /// </summary>
+        private SearchResult GetPrivileges()
+        {
+            return svc.Search(new SearchRequest(
+                container: "hoxprivileges",
+                secretkey: GetSecretKey(),
+                document: new { profile = GetClaim("profile") }));
         }
 
         [Authorize]
@@ -438,10 +446,7 @@ namespace RalsaFen.Local.Api.Controllers
             // Only an admin, or a profile granted an app of this container, may list it.
             if (!IsAdmin())
             {
-                SearchResult granted = svc.Search(new SearchRequest(
-                    container: "hoxprivileges",
-                    secretkey: GetSecretKey(),
-                    document: new { profile = GetClaim("profile") }));
+                SearchResult granted = GetPrivileges();
                 SearchResult apps = svc.Search(new SearchRequest(
                     container: "hoxshi",
                     secretkey: GetSecretKey(),
